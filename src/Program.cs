@@ -1,0 +1,36 @@
+using System;
+using Newtonsoft.Json;
+using Utilities;
+using TreeLanguage.Utils;
+using TreeLanguage.Core;
+using TreeLanguage.Core.Runtime;
+using TreeLanguage.Core.TypeChecking;
+using TreeLanguage.Parsing;
+using TreeLanguage.Core.Cache;
+
+namespace TreeLanguage
+{
+    /// <summary>
+    /// Exception type with no members; nothing shown throws it.
+    /// </summary>
+    public class DontUseThisFuckException : Exception
+    {
+        public DontUseThisFuckException()
+        {
+        }
+    }
+
+    /// <summary>
+    /// Handles boot.  Starts the app instance
+    /// </summary>
+    class Program
+    {
+        static void Main(string[] args)
+        {
+            // Create the instance
+            var instance = new Instance();
+            // Main calls Run2, which waits on a single Console.Read, not the Run1 loop.
+            instance.Run2();
+        }
+    }
+}
