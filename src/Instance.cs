@@ -120,7 +120,7 @@ namespace TreeLanguage
                         var prepared = TypeEnvironment.PrepareToRun(Environment, term, false);
 
                         // Now run it
-                        var universalType = LambdaEnvironment.ExtraInfo.GetTermInfo(Environment.ExtraInfo, term).Type.Val(prepared.Type.Substitutions);
+                        var universalType = Core.LambdaEnvironment.ExtraInfo.GetTermInfo(Environment.ExtraInfo, term).Type.Val(prepared.Type.Substitutions);
                         var converter = new PlainLambdaToUniversalConverter();
                         // The writer's layout is built from the converted result type; ' ' and 3
                         // go to ConsoleDataWriter unexplained.

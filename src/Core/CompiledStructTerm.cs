@@ -58,7 +58,7 @@ namespace TreeLanguage.Core
 		{
 			// The new member gets an empty parameter and a blank do-block built from this term's
 			// source.
-			ITermGenerator generator = new CompiledLambdaTermGenerator(Source);
+			ILambdaTermGenerator generator = new CompiledLambdaTermGenerator(Source);
 			IDoBlockTerm emptyTerm = TermGenerator.CreateBlankDoBlockTerm(generator);
 			return new CompiledStructTerm(
 				Source,

@@ -6,11 +6,6 @@ using Utilities;
 
 namespace TreeLanguage.Core
 {
-    public interface IRegionStartDoBlockItem : IDoBlockItem
-    {
-        string Data { get; }
-    }
-
     public class RegionStartDoBlockItem : DoBlockItem, IRegionStartDoBlockItem
     {
         /// <summary>
@@ -49,11 +44,6 @@ namespace TreeLanguage.Core
         public NoneDoBlockItem(IVariableTerm bind, ILambdaTerm term, IMaybe<IDoBlockItem> next) : base(bind, term, next) { }
     }
 
-    public interface ISingleDoBlockItem : ITermDoBlockItem
-    {
-        ParameterElement Parameter { get; }
-    }
-
     public class SingleDoBlockItem : TermDoBlockItem, ISingleDoBlockItem
     {
         public override DoBlockItemParameterMode Mode => DoBlockItemParameterMode.Single;
@@ -67,8 +57,6 @@ namespace TreeLanguage.Core
 
         public override IEnumerable<ICodedElement> GetChildren() { return base.GetChildren().Concat(new[] { Parameter }); }
     }
-
-    public interface IManyDoBlockItem : ITermDoBlockItem { }
 
     /// <summary>
     /// A do-block step whose term is applied to a list of parameters; the edit methods never mutate

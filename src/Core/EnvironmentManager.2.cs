@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
+using TreeLanguage.Core.TypeChecking;
 using Utilities;
 
 namespace TreeLanguage.Core

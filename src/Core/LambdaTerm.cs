@@ -89,7 +89,7 @@ namespace TreeLanguage.Core
             {
                 throw new TypeCheckingException("Do-block cannot be empty.");
             }
-            else if (last.Mode != ItemMode.None)
+            else if (last.Mode != DoBlockItemParameterMode.None)
             {
                 throw new TypeCheckingException("The last do-block item cannot have output.");
             }
@@ -566,7 +566,7 @@ namespace TreeLanguage.Core
             {
                 // The last item's output would have no body to bind into. It is rejected only when
                 // requested, and otherwise dropped.
-                if (preventLastParameters && item.Mode != ItemMode.None)
+                if (preventLastParameters && item.Mode != DoBlockItemParameterMode.None)
                 {
                     throw new TypeCheckingException(
                         "Last term do-block item cannot have parameters.");
@@ -1024,7 +1024,7 @@ namespace TreeLanguage.Core
                 // onArray
                 arr => arr.Items.All(i => i.IsBlank()),
                 // onDoBlock
-                dbt => dbt.FirstItem.Items().All(i => i.Mode == ItemMode.None && ((ITermDoBlockItem)i).Term.IsBlank()),
+                dbt => dbt.FirstItem.Items().All(i => i.Mode == DoBlockItemParameterMode.None && ((ITermDoBlockItem)i).Term.IsBlank()),
                 // onTypeof
                 typ => false,
                 // onPlaceholder
@@ -1046,7 +1046,7 @@ namespace TreeLanguage.Core
             {
                 case IDoBlockTerm doBlock:
                     return
-                        doBlock.FirstItem.Mode == ItemMode.None &&
+                        doBlock.FirstItem.Mode == DoBlockItemParameterMode.None &&
                         ((ITermDoBlockItem)doBlock.FirstItem).Term is IPlaceholderTerm &&
                         !doBlock.FirstItem.Next.HasValue;
                 case IPlaceholderTerm _:

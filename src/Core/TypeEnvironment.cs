@@ -180,7 +180,7 @@ namespace TreeLanguage.Core
             foreach (var (variable, usages) in freeVars)
             {
                 var globalItem = env.GlobalItems[variable.Name];
-                if (globalItem.Kind == GlobalItemKind.Builtin)
+                if (globalItem.Kind == GlobalItemKind.BuiltIn)
                 {
                     builtIns.Add((BuiltInGlobalItem)globalItem);
                 }

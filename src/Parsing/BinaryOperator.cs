@@ -9,6 +9,7 @@ namespace TreeLanguage.Parsing
     /// </summary>
     public enum BinaryOperator
     {
+        Private = 1,
         Multiply = 3, //mul, div, mod
         Divide = 5,
         Modulus = 9,

@@ -10,6 +10,7 @@ using TreeLanguage.Core;
 using TreeLanguage.Core.TypeChecking;
 using TreeLanguage.Utils;
 using Utilities;
+using Void = Utilities.Void;
 
 
 namespace TreeLanguage.Parsing
@@ -466,7 +467,7 @@ namespace TreeLanguage.Parsing
             {
                 case TokenType.CAST:
                     // Only the exact text "!get" gives a getter; every other text gives a setter.
-                    CastMode mode = specificTermNode.Child(TokenType.GET_SET).Token.Text == "!get" ? CastMode.Getter : CastMode.Setter;
+                    CastMode mode = specificTermNode.Child(TokenType.GET_SET).Token.Text == "!get" ? CastMode.Get : CastMode.Set;
                     ILambdaTerm termForCast = CompileLambdaTerm(generator, specificTermNode.Child(TokenType.TERM).Nodes[0]);
                     return generator.Term.CreateCast(mode, termForCast);
                 case TokenType.VARIABLE:

@@ -399,7 +399,7 @@ namespace TreeLanguage.Parsing
       int oldStartPos = StartPos;
       Token result = null;
 
-      if (LookAheadToken != null && LookAheadToken.Type != TokenType._UNDETERMINED_ && LookAheadToken.Type != TokenType.NONE)
+      if (LookAheadToken != null && LookAheadToken.Type != TokenType._UNDETERMINED_ && LookAheadToken.Type != TokenType._NONE_)
         return LookAheadToken;
 
       List<TokenType> symbols;

@@ -3,6 +3,7 @@ namespace TreeLanguage.Utils
     using System;
     using System.Threading;
     using System.Threading.Tasks;
+    using Utilities;
 
     /// <summary>
     /// An action which passes an error to the next IContinuation.ContinueWithError calls.

@@ -26,6 +26,14 @@ namespace TreeLanguage.Utils
             TaskContext taskContext);
     }
 
+    public interface IAsyncStackAction<out T> : IAsyncStackAction
+    {
+    }
+
+    public interface IStackAction<out T> : IStackAction, IAsyncStackAction<T>
+    {
+    }
+
     /// <summary>
     /// Higher or lower precedence ranks the origin of an action.
     /// </summary>

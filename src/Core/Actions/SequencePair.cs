@@ -1,5 +1,4 @@
 using System;
-using TreeLanguage.Core.Parsing;
 using TreeLanguage.Core.Runtime;
 using Utilities;
 using TreeLanguage.Utils;

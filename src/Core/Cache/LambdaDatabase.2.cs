@@ -1,5 +1,4 @@
 using TreeLanguage.Core.Cache;
-using TreeLanguage.Core.Parsing;
 using TreeLanguage.Core.Runtime;
 using Utilities;
 

@@ -60,7 +60,7 @@ namespace TreeLanguage.Core.Cache
 		}
 	}
 
-	public partial class TestUniversalLambdaObject : UniversalLambdaObject
+	public abstract partial class TestUniversalLambdaObject : UniversalLambdaObject
 	{
 		public TestUniversalLambdaObject(
 			IUniversalToLambdaConverter converter,

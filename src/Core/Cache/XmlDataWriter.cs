@@ -4,7 +4,6 @@ using System.Text;
 using System.Xml;
 using Newtonsoft.Json;
 using TreeLanguage.Core;
-using TreeLanguage.Core.Parsing;
 using TreeLanguage.Core.Runtime;
 
 namespace TreeLanguage.Core.Cache

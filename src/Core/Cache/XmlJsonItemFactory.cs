@@ -4,7 +4,6 @@ using Newtonsoft.Json.Linq;
 using System.Xml;
 using TreeLanguage.Core;
 using Utilities;
-using TreeLanguage.Core.Parsing;
 using TreeLanguage.Core.Runtime;
 
 namespace TreeLanguage.Core.Cache

@@ -3,7 +3,6 @@ using Utilities;
 using TreeLanguage.Core.Runtime;
 using TreeLanguage.Core.TypeChecking;
 using TreeLanguage.Utils;
-using TreeLanguage.Interface;
 
 namespace TreeLanguage.Core.LambdaEnvironment
 {

@@ -5,7 +5,6 @@ using TreeLanguage.Core.TypeChecking;
 using TreeLanguage.Utils;
 using Utilities;
 using static TreeLanguage.Core.Runtime.LambdaFunctionHelpers;
-using static TreeLanguage.Core.Runtime.LambdaStackMonad;
 using static TreeLanguage.Utils.StackMonad;
 
 namespace TreeLanguage.Core.Runtime

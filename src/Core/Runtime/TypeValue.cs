@@ -1,5 +1,6 @@
 using TreeLanguage.Core.LambdaEnvironment;
 using TreeLanguage.Core.TypeChecking;
+using TreeLanguage.Utils;
 using Utilities;
 
 namespace TreeLanguage.Core.Runtime

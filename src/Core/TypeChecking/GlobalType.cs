@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using System;
-using TreeLanguage.Core.Elements;
 using TreeLanguage.Core.LambdaEnvironment;
 using Utilities;
 

@@ -5,8 +5,6 @@ using System.Linq;
 using Utilities;
 using TreeLanguage.Core.LambdaEnvironment;
 using TreeLanguage.Core.Runtime;
-using TreeLanguage.Core.TypeChecking.Naming;
-using TreeLanguage.Core.TypeChecking.CheckingStates;
 using TreeLanguage.Parsing;
 using Void = Utilities.Void;
 

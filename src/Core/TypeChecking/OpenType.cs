@@ -1,7 +1,4 @@
-using TreeLanguage.Core.TypeChecking.Naming;
 using Utilities;
-using NamespaceUtilities;
-using TreeLanguage.Core.TypeChecking.CheckingStates;
 using TreeLanguage.Core.LambdaEnvironment;
 
 namespace TreeLanguage.Core.TypeChecking

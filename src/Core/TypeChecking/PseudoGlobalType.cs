@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Utilities;
+using Void = Utilities.Void;
 
 namespace TreeLanguage.Core.TypeChecking
 {

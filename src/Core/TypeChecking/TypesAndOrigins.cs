@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using TreeLanguage.Core.LambdaEnvironment;
-using TreeLanguage.Core.TypeChecking.IntersectionChecking;
-using TreeLanguage.Core.TypeChecking.Naming;
-using TreeLanguage.Core.TypeChecking.Solving;
 using Utilities;
 
 namespace TreeLanguage.Core.TypeChecking

@@ -1,0 +1,6 @@
+namespace TreeLanguage.Core.Cache
+{
+    public interface IConverter : ILambdaToUniversalConverter, IUniversalToLambdaConverter
+    {
+    }
+}

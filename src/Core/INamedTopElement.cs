@@ -1,0 +1,7 @@
+namespace TreeLanguage.Core
+{
+    public interface INamedTopElement : ITopElement
+    {
+        string Name { get; }
+    }
+}

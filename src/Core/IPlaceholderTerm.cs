@@ -1,0 +1,6 @@
+namespace TreeLanguage.Core
+{
+    public interface IPlaceholderTerm : ILambdaTerm
+    {
+    }
+}
