@@ -60,7 +60,7 @@ namespace TreeLanguage.Core
 
 		protected override string GetCode()
 		{
-			return GetVariableCode(this);
+			return LambdaTerm.GetVariableCode(this);
 		}
 
 		protected override LambdaTermType GetTermKind() { return LambdaTermType.Variable; }
@@ -73,13 +73,13 @@ namespace TreeLanguage.Core
 
 	public class CompiledPlaceholderTerm : CompiledLambdaTerm, IPlaceholderTerm
 	{
-		public override string Label { get { return GetPlaceholderCode(this); } }
+		public override string Label { get { return LambdaTerm.GetPlaceholderCode(this); } }
 
 		internal CompiledPlaceholderTerm(ITermSource source) : base(source) { }
 
 		protected override string GetCode()
 		{
-			return GetPlaceholderCode(this);
+			return LambdaTerm.GetPlaceholderCode(this);
 		}
 
 		protected override LambdaTermType GetTermKind() { return LambdaTermType.Placeholder; }
@@ -103,7 +103,7 @@ namespace TreeLanguage.Core
 
 		protected override string GetCode()
 		{
-			return GetArrayCode((IArrayTerm)this);
+			return LambdaTerm.GetArrayCode((IArrayTerm)this);
 		}
 
 		protected override LambdaTermType GetTermKind() { return LambdaTermType.Array; }
@@ -130,13 +130,13 @@ namespace TreeLanguage.Core
 
 	public class CompiledNumberTerm : CompiledLiteralTerm<double>
 	{
-		public override string Label { get { return GetNumberCode(this); } }
+		public override string Label { get { return LambdaTerm.GetNumberCode(this); } }
 
 		internal CompiledNumberTerm(ITermSource source, double value) : base(source, value) { }
 
 		protected override string GetCode()
 		{
-			return GetNumberCode(this);
+			return LambdaTerm.GetNumberCode(this);
 		}
 
 		protected override LambdaTermType GetTermKind()
@@ -168,7 +168,7 @@ namespace TreeLanguage.Core
 
 		protected override string GetCode()
 		{
-			return GetBooleanCode(this);
+			return LambdaTerm.GetBooleanCode(this);
 		}
 
 		protected override LambdaTermType GetTermKind()
@@ -179,13 +179,13 @@ namespace TreeLanguage.Core
 
 	public class CompiledStringTerm : CompiledLiteralTerm<string>
 	{
-		public override string Label { get { return GetStringCode(this); } }
+		public override string Label { get { return LambdaTerm.GetStringCode(this); } }
 
 		internal CompiledStringTerm(ITermSource source, string value) : base(source, value) { }
 
 		protected override string GetCode()
 		{
-			return GetStringCode(this);
+			return LambdaTerm.GetStringCode(this);
 		}
 
 		protected override LambdaTermType GetTermKind()

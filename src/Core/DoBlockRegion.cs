@@ -87,7 +87,7 @@ namespace TreeLanguage.Core
 		/// Start, contents and end in order, ready to be joined back into a chain.
 		/// </summary>
 		public ILinkedList<IDoBlockItem> GetAllItems()
-			=> this.Start.Cons(this.Contents.AsLinkedList()).Append(this.End.Unit());
+			=> this.Start.Cons<IDoBlockItem>(this.Contents.AsLinkedList()).Append(this.End.Unit());
 		public IDoBlockItem GenerateItem()
 		{
 			if (this.Contents.Count == 0)

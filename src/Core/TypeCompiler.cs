@@ -503,7 +503,7 @@ namespace TreeLanguage.Core
                     // An OriginAttribute on the first element selects a prepared origin from
                     // typeInfo.Origins by its value. Without it, an explicit origin is built from
                     // the element shapes.
-                    var origin = annotatedTypes
+                    (ICompositeOriginElement Element, ICountable<AttributeSet> Attributes) origin = annotatedTypes
                         .WhenFirst()
                         .And(at => at.Attributes.GetOrNothing<OriginAttribute>())
                         .Select<OriginAttribute, (ICompositeOriginElement Element, ICountable<AttributeSet> Attributes)>(

@@ -35,7 +35,7 @@ namespace TreeLanguage.Core
 
         public static IDoubleScope<IGlobalType, MetaType> GetTypes(this ITypeEnvironment env)
         {
-            return GetGlobalTypes(env).AsDoubleScope();
+            return GetGlobalTypes(env).AsDoubleScope<IGlobalType, MetaType>();
         }
         
         public static IEnumerable<AssignmentGlobalItem> GetAssignments(this ITypeEnvironment env)

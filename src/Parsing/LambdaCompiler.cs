@@ -436,7 +436,7 @@ namespace TreeLanguage.Parsing
         {
             return outputToken.Select(output =>
             {
-                return CompileCuteOutput(generator, output).Leave(single => generator.Term.CreateSingleDoBlockItem(DoBlockTypeInfo.MakeBindFunction(generator.Term), term, single, Maybe.Nothing<IDoBlockItem>()),
+                return CompileCuteOutput(generator, output).Leave<ParameterElement, ICountable<ParameterElement>, IDoBlockItem>(single => generator.Term.CreateSingleDoBlockItem(DoBlockTypeInfo.MakeBindFunction(generator.Term), term, single, Maybe.Nothing<IDoBlockItem>()),
                     many => generator.Term.CreateManyDoBlockItem(DoBlockTypeInfo.MakeBindFunction(generator.Term), term, many, Maybe.Nothing<IDoBlockItem>()));
             }).Else(() => generator.Term.CreateNoneDoBlockItem(DoBlockTypeInfo.MakeBindFunction(generator.Term), term, Maybe.Nothing<IDoBlockItem>()));
         }
@@ -575,7 +575,7 @@ namespace TreeLanguage.Parsing
                 term = CompileLambdaTerm(generator, termHolder.Nodes[0]);
                 if(item.Child(TokenType.DO_BLOCK_ITEM_OUTPUT) is ParseNode dbiOutput)
                 {
-                    return CompileDoBlockItemOutput(generator, dbiOutput).Leave(single => generator.Term.CreateSingleDoBlockItem(DoBlockTypeInfo.MakeBindFunction(generator.Term), term, single, Maybe.Nothing<IDoBlockItem>()),
+                    return CompileDoBlockItemOutput(generator, dbiOutput).Leave<ParameterElement, ICountable<ParameterElement>, IDoBlockItem>(single => generator.Term.CreateSingleDoBlockItem(DoBlockTypeInfo.MakeBindFunction(generator.Term), term, single, Maybe.Nothing<IDoBlockItem>()),
                         many => generator.Term.CreateManyDoBlockItem(DoBlockTypeInfo.MakeBindFunction(generator.Term), term, many, Maybe.Nothing<IDoBlockItem>()));
                 }
                 else return generator.Term.CreateNoneDoBlockItem(DoBlockTypeInfo.MakeBindFunction(generator.Term), term, Maybe.Nothing<IDoBlockItem>());

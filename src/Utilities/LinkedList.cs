@@ -149,8 +149,8 @@ namespace Utilities
 		public static ILinkedList<T> AsLinkedList<T>(this IEnumerable<T> source)
 			=> source is ICountable<T> countable ? countable.AsLinkedList(0) : FromEnumerable(source);
 
-		public static ILinkedList<T> Append<T>(this ILinkedList<T> first, ILinkedList<T> second)
-			=> second.IsEmpty ? first : ConsAll(first, second);
+		public static ILinkedList<T> Append<T>(this ILinkedList<T> first, IEnumerable<T> second)
+			=> ConsAll(first, FromEnumerable(second));
 
 		public static ILinkedList<R> Select<T, R>(this ILinkedList<T> list, Func<T, R> f)
 		{

@@ -22,7 +22,7 @@ namespace TreeLanguage.Utils
         /// <param name="source">
         /// The source of the StackMonad task.
         /// </param>
-        public Completion(T value, IStackActionSource source)
+        public Completion(T value, IStackActionSource source = null)
         {
             this._Value = value;
             this.Source = source;

@@ -27,7 +27,7 @@ namespace TreeLanguage.Utils
         /// <param name="source">
         /// The error source.
         /// </param>
-        public Error(StackError stackError, IStackActionSource source)
+        public Error(StackError stackError, IStackActionSource source = null)
         {
             this.StackError = stackError;
             this.Source = source;

@@ -22,7 +22,7 @@ namespace TreeLanguage.Core.Cache
         /// [] and a present 5 becomes [5].
         /// </summary>
         private IStackAction<LambdaVoid> ConvertNullable(bool async, Substitutions substitutions, MetaType itemType, IStackAction<ILambdaNullable<ILambdaValue>> nullableThunk, IUniversalDataWriter writer) 
-            => Continue(nullableThunk, (ILambdaNullable<ILambdaValue> nullable) => Continue(nullable.IsNil, (ILiteralValue<bool> isNil) =>
+            => StackMonad.Continue(nullableThunk, (ILambdaNullable<ILambdaValue> nullable) => StackMonad.Continue(nullable.IsNil, (ILiteralValue<bool> isNil) =>
                     isNil.Value ?
                     Complete(LambdaVoid.Value) :
                     ConvertValue(async, substitutions, itemType, nullable.Value, writer)));
@@ -32,9 +32,9 @@ namespace TreeLanguage.Core.Cache
         /// stops at the nil cell.
         /// </summary>
         private IStackAction<LambdaVoid> ConvertList(bool async, Substitutions substitutions, MetaType itemType, IStackAction<IListValue<ILambdaValue>> listThunk, IUniversalDataWriter writer) 
-            => Continue(listThunk, (IListValue<ILambdaValue> list) => Continue(list.IsNil, (ILiteralValue<bool> isNil) =>
+            => StackMonad.Continue(listThunk, (IListValue<ILambdaValue> list) => StackMonad.Continue(list.IsNil, (ILiteralValue<bool> isNil) =>
                 !isNil.Value ?
-                Continue(
+                StackMonad.Continue(
                     ConvertValue(async, substitutions, itemType, list.First, writer), 
                     _ => ConvertList(async, substitutions, itemType, list.Second, writer))
                 : Complete(LambdaVoid.Value)));
@@ -44,10 +44,10 @@ namespace TreeLanguage.Core.Cache
         /// pair.
         /// </summary>
         private IStackAction<LambdaVoid> ConvertSequence(bool async, Substitutions substitutions, MetaType itemType, IStackAction<ILambdaAction<ISequencePair<ILambdaValue>>> actionThunk, IUniversalDataWriter writer) 
-            => Continue(actionThunk, (ILambdaAction<ISequencePair<ILambdaValue>> action) => Continue(action.GetActionValueThunk(), (ISequencePair<ILambdaValue> sPair) => Continue(sPair.IsNil, (ILiteralValue<bool> isNil) =>
+            => StackMonad.Continue(actionThunk, (ILambdaAction<ISequencePair<ILambdaValue>> action) => StackMonad.Continue(action.GetActionValueThunk(), (ISequencePair<ILambdaValue> sPair) => StackMonad.Continue(sPair.IsNil, (ILiteralValue<bool> isNil) =>
                 isNil.Value ? 
                 Complete(LambdaVoid.Value) :
-                Continue(
+                StackMonad.Continue(
                     ConvertValue(async, substitutions, itemType, sPair.First, writer), 
                     (LambdaVoid latest) => ConvertSequence(async, substitutions, itemType, sPair.Second, writer)))));
 
@@ -59,14 +59,14 @@ namespace TreeLanguage.Core.Cache
                         case "ACTION":
                             // An action is written as the value of its thunk, typed by the
                             // composite's second member.
-                            return Maybe.Just(Continue(thunk.Cast<SimpleAction>(), (SimpleAction action) => ConvertValue(async, substitutions, composite.Members[1], action.Thunk, writer)));
+                            return Maybe.Just(StackMonad.Continue(thunk.Cast<SimpleAction>(), (SimpleAction action) => ConvertValue(async, substitutions, composite.Members[1], action.Thunk, writer)));
                         case "LIST":
                             return Maybe.Just(writer.ListAction(ConvertList(async, substitutions, composite.Members[1], thunk.Cast<IListValue<ILambdaValue>>(), writer)));
                         case "STRUCT": {
                             // If the composite is not a struct, Nothing flows through to the
                             // "Cannot dump type" failure. Values are paired by position with the
                             // parameter types.
-                            return StructType.FromComposite(substitutions, composite).Select<StructType, IStackAction<LambdaVoid>>(structType => Continue(
+                            return StructType.FromComposite(substitutions, composite).Select<StructType, IStackAction<LambdaVoid>>(structType => StackMonad.Continue(
                                 thunk.Cast<StructValue>(),
                                 (StructValue structValue) => writer.ObjectAction(
                                     Enumerable.Range(0, structValue.Values.Count)
@@ -79,14 +79,14 @@ namespace TreeLanguage.Core.Cache
                         }
                         case "FUNC":
                             // Functions are written only as their string form.
-                            return Maybe.Just(Continue(thunk, (ILambdaValue func) => writer.ValueAction(func.ToString())));
+                            return Maybe.Just(StackMonad.Continue(thunk, (ILambdaValue func) => writer.ValueAction(func.ToString())));
                         case "VALUETREE":
                             // A tree becomes an object. Member 0 holds the node value, typed by
                             // the second composite member. Member 1 holds the children, each
                             // converted with the whole tree type.
                             return Maybe.Just(writer.ObjectAction(
                                 thunk.CastContinue<ILambdaPair<ILambdaValue, ILambdaValue>>((ILambdaPair<ILambdaValue, ILambdaValue> pair) =>
-                                Continue(
+                                StackMonad.Continue(
                                     writer.MemberAction(0, ConvertValue(async, substitutions, composite.Members[1], pair.First, writer)), _ =>
                                 writer.MemberAction(1, writer.ListAction(ConvertList(async, substitutions, composite, pair.Second.Cast<IListValue<ILambdaValue>>(), writer))))))
                                 .Select(_ => LambdaVoid.Value));
@@ -102,15 +102,15 @@ namespace TreeLanguage.Core.Cache
                 (string name) => {
                     switch (name) {
                         case "STRING":
-                            return Maybe.Just(Continue(thunk, (ILambdaValue val) => writer.ValueAction(((ILiteralValue<string>)val).Value)));
+                            return Maybe.Just(StackMonad.Continue(thunk, (ILambdaValue val) => writer.ValueAction(((ILiteralValue<string>)val).Value)));
                         case "NUM":
-                            return Maybe.Just(Continue(thunk, (ILambdaValue val) => writer.ValueAction(((ILiteralValue<double>)val).Value)));
+                            return Maybe.Just(StackMonad.Continue(thunk, (ILambdaValue val) => writer.ValueAction(((ILiteralValue<double>)val).Value)));
                         case "BOOL":
-                            return Maybe.Just(Continue(thunk, (ILambdaValue val) => writer.ValueAction(((ILiteralValue<bool>)val).Value)));
+                            return Maybe.Just(StackMonad.Continue(thunk, (ILambdaValue val) => writer.ValueAction(((ILiteralValue<bool>)val).Value)));
                     }
                     // Named types other than STRING, NUM and BOOL are written as their stringified
                     // text.
-                    return Maybe.Just(Continue(LambdaValue.Stringify(thunk, StringifyOptions.Empty), (ILiteralValue<string> val) => writer.ValueAction(val.Value)));
+                    return Maybe.Just(StackMonad.Continue(LambdaValue.Stringify(thunk, StringifyOptions.Empty), (ILiteralValue<string> val) => writer.ValueAction(val.Value)));
                 })
                 .Else(() => Fail<LambdaVoid>(new Exception(string.Format("Cannot dump type '{0}'", type.ToString(substitutions, false, false)))));
     }

@@ -16,7 +16,7 @@ namespace TreeLanguage.Core.Cache
 		{
 			// The three handlers are positional: string, number, bool. This matches the order used
 			// in UniversalDataReader.
-			return type.Switch(
+			return type.Switch<MetaType>(
 				simple => simple.Switch(
 					() => StaticEnvironment.BuiltInType(BuiltInTypes.STRING),
 					() => StaticEnvironment.BuiltInType(BuiltInTypes.NUM),

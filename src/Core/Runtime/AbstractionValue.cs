@@ -130,7 +130,7 @@ namespace TreeLanguage.Core.Runtime
 
             // General case: every parameter thunk is run in order, then all values are bound
             // reversed together.
-            return StackMonad.CastContinueReversed(arguments
+            return StackMonad.CastContinueReversed<ILambdaValue, ILambdaValue>(arguments
                 .SelectLazy((arg, index) => GetParameterThunk(index, arg))
                 .AsLinkedList(),
                 (values) =>

@@ -16,7 +16,7 @@ namespace TreeLanguage.Core.Runtime
 			Func<IStackAction<S>, IStackAction<T>> func, IStackAction<T> b)
 			where S : ILambdaValue
 		{
-			return Continue(nullable.IsNil, isNil =>
+			return StackMonad.Continue(nullable.IsNil, isNil =>
 				isNil.Value ? b : func(nullable.Value));
 		}
 
@@ -25,7 +25,7 @@ namespace TreeLanguage.Core.Runtime
 			where S : ILambdaValue
 		{
 			return Read(nullable, thunk =>
-				Continue(thunk, func), b);
+				StackMonad.Continue(thunk, func), b);
 		}
 	}
 

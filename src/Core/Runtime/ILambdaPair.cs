@@ -49,8 +49,8 @@ namespace TreeLanguage.Core.Runtime
 		{
 			// Forces the first part and then the second, in that order, before calling func.
 			return Read(pair, (fstThunk, sndThunk) =>
-				Continue(fstThunk, fst =>
-					Continue(sndThunk, snd =>
+				StackMonad.Continue(fstThunk, fst =>
+					StackMonad.Continue(sndThunk, snd =>
 						func(fst, snd))));
 		}
 
@@ -71,8 +71,8 @@ namespace TreeLanguage.Core.Runtime
 
 		public static IStackAction<ILiteralValue<string>> Stringify(ILambdaPair<ILambdaValue, ILambdaValue> pair, StringifyOptions options)
 		{
-			return Continue(LambdaValue.Stringify(pair.First, options), first =>
-				Continue(LambdaValue.Stringify(pair.Second, options), second =>
+			return StackMonad.Continue(LambdaValue.Stringify(pair.First, options), first =>
+				StackMonad.Continue(LambdaValue.Stringify(pair.Second, options), second =>
 					Complete(new StringValue($"({first}, {second})"))));
 		}
 

@@ -15,10 +15,10 @@ namespace TreeLanguage.Core.Runtime
 		public static IStackAction<ILambdaValue> Read(IStackAction<ILambdaValue> nullablePair,
 			IStackAction<ILambdaValue> func, IStackAction<ILambdaValue> b)
 		{
-			return Continue(nullablePair, nullable =>
+			return StackMonad.Continue(nullablePair, nullable =>
 				NullableValue.Read((INullablePair<ILambdaValue, ILambdaValue>)nullable, pairThunk =>
-					Continue(pairThunk, pair =>
-						Continue(func, funcValue =>
+					StackMonad.Continue(pairThunk, pair =>
+						StackMonad.Continue(func, funcValue =>
 							pair.Read((ILambdaFunction)funcValue))), b));
 		}
 	}

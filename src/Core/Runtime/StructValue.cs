@@ -25,7 +25,7 @@ namespace TreeLanguage.Core.Runtime
 		{
 			// Renders every field before joining them; a field that fails makes the whole
 			// rendering fail.
-			return Continue(
+			return StackMonad.Continue(
 				this.Values.SelectEager(
 					value => LambdaValue.Stringify(value, options))
 				.AsLinkedList().Sequence(),
@@ -45,7 +45,7 @@ namespace TreeLanguage.Core.Runtime
 
 		public IStackAction<ILambdaValue> Read(IStackAction<ILambdaValue> functionThunk)
 		{
-			return Continue(functionThunk, func => this.Read((ILambdaFunction)func));
+			return StackMonad.Continue(functionThunk, func => this.Read((ILambdaFunction)func));
 		}
 	}
 }

@@ -20,9 +20,9 @@ namespace TreeLanguage.Core.TypeChecking
             // literal values) is copied across as it stands. Every branch creates a new node
             // through the generator, so the result is never the input instance even when the
             // selector returns each child unchanged.
-            return element.ReadCoded(
+            return element.ReadCoded<ICodedElement>(
                     top =>
-                    top.ReadTop(
+                    top.ReadTop<ICodedTopElement>(
                         ass => generator.Top.CreateAssignment(
                             ass.Name,
                             (ILambdaTerm)selector(ass.Value),
@@ -206,9 +206,9 @@ namespace TreeLanguage.Core.TypeChecking
             // A deep copy: terms are cloned through Term.Clone with false, and parameters are
             // re-created from their name and evaluation mode, so the copy shares no coded nodes
             // with the original.
-            return element.ReadCoded(
+            return element.ReadCoded<ICodedElement>(
                     top =>
-                    top.ReadTop(
+                    top.ReadTop<ICodedTopElement>(
                         ass => generator.Top.CreateAssignment(
                             ass.Name,
                             generator.Term.Clone(ass.Value, false),

@@ -25,7 +25,7 @@ namespace TreeLanguage.Core.TypeChecking
 
             // Intersects with empty substitutions and keeps only whether a result exists; nothing
             // is bound in the caller's substitutions.
-            return MetaType.IntersectAndResolveConstraints(Substitutions.Empty, typeEnvironment, a, b).HasValue;
+            return MetaType.IntersectAndResolveConstraints(Substitutions.Empty, typeEnvironment, a, b, typeEnvironment.ExtraInfo.ToBuilder()).HasValue;
         }
 
         /// <summary>
@@ -64,8 +64,8 @@ namespace TreeLanguage.Core.TypeChecking
         /// </summary>
         public static IAbstractionTerm ReaderFromType(ILambdaTermGenerator generator, StructType structType, IExtraInfo extraInfo)
         {
-            return generator.CreateAbstraction(reader: true, variables: structType.Parameters.GetDistinctNames(extraInfo, NameFixing.Lambda).SelectEager(name => TermGenerator.CreateParameter(generator, name)),
-                inner: TermGenerator.CreateBlankDoBlockTerm(generator));
+            return generator.CreateAbstraction(applyToStruct: true, parameters: structType.Parameters.GetDistinctNames(extraInfo, NameFixing.Lambda).SelectEager(name => TermGenerator.CreateParameter(generator, name)),
+                body: TermGenerator.CreateBlankDoBlockTerm(generator));
         }
 
         /// <summary>
@@ -74,7 +74,7 @@ namespace TreeLanguage.Core.TypeChecking
         /// </summary>
         public static IStructTerm BlankStruct(ILambdaTermGenerator generator)
         {
-            return generator.CreateStruct(generator.CreateStructMember(name: TermGenerator.CreateParameter(generator), value: TermGenerator.CreateBlankDoBlockTerm(generator)).Unit());
+            return generator.CreateStruct(generator.CreateStructMember(parameter: TermGenerator.CreateParameter(generator), value: TermGenerator.CreateBlankDoBlockTerm(generator)).Unit());
         }
 
         /// <summary>
@@ -298,7 +298,7 @@ namespace TreeLanguage.Core.TypeChecking
         {
             // Replaces the outer placeholder first so the inner one is checked in its new context.
             // If that replacement fails, the result is an empty list.
-            return TypeChecker.SafeReplace(typeEnvironment, extraInfo.GetTermInfo(placeholder), replacement).ToMaybe()
+            return TypeChecker.SafeReplace(typeEnvironment, extraInfo.GetTermInfo(placeholder), replacement, extraInfo.ToBuilder(), Maybe.Nothing<CastInfo>()).ToMaybe()
                 .Select(() => PlaceholderCandidates(generator, typeEnvironment, extraInfo, innerPlaceholder, candidateType, keyGetter))
                 .Else(() => new List<ILambdaTerm>());
         }
@@ -308,7 +308,7 @@ namespace TreeLanguage.Core.TypeChecking
         /// </summary>
         public static Exception GetCandidateError(ITypeEnvironment typeContext, LambdaTermInfo placeholderInfo, ILambdaTerm candidate)
         {
-            TypeCheckResult result = TypeChecker.SafeReplace(typeContext, placeholderInfo, candidate);
+            var result = TypeChecker.SafeReplace(typeContext, placeholderInfo, candidate, typeContext.ExtraInfo.ToBuilder(), Maybe.Nothing<CastInfo>());
 
             // The error of a failed check, or null when the replacement type-checks.
             return result.Complement().ElseNull();

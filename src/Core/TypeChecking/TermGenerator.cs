@@ -174,7 +174,7 @@ namespace TreeLanguage.Core.TypeChecking
             // A term found in the dictionary is used as is, and its subterms are not visited.
             // Every other node is rebuilt with its children replaced recursively, so the result
             // shares no nodes with the input except the replacement values.
-            var replacement = replacements.TryGetValue(term).Else(() => LambdaTerm.Read(
+            var replacement = replacements.TryGetValue(term).Else(() => LambdaTerm.Read<ILambdaTerm>(
                 term,
                 str => generator.CreateString(str.Value),
                 num => generator.CreateNumber(num.Value),
