@@ -40,7 +40,9 @@ namespace TreeLanguage
 
         private ITypeEnvironment CreateEnvironment()
         {
-            return BuiltInEnvironment.Instance;
+            var builder = BuiltInEnvironment.Instance.ToBuilder();
+            builder.AddTopElements(_Assignments);
+            return builder;
         }
 
         public string ErrorDataPath { get; set; }
@@ -95,15 +97,15 @@ namespace TreeLanguage
                             _Assignments.Remove(oldAssignment);
                         });
 
-                        Environment = CreateEnvironment();
-
                         try
                         {
                             _Assignments.Add(assignment);
+                            Environment = CreateEnvironment();
                         }
                         catch
                         {
                             // Put the replaced assignment back
+                            _Assignments.Remove(assignment);
                             Maybe.Do(existing, oldAssignment =>
                             {
                                 _Assignments.Add(oldAssignment);
@@ -112,19 +114,19 @@ namespace TreeLanguage
                         }
                     }, term =>
                     {
-                        // Every expression gets a fresh built-in environment. Stored definitions
-                        // are not added to it here.
+                        // Every expression gets a fresh environment of the built-ins and the
+                        // stored definitions.
                         Environment = CreateEnvironment();
 
                         // Set up an environment for this term
                         var prepared = TypeEnvironment.PrepareToRun(Environment, term, false);
 
                         // Now run it
-                        var universalType = Core.LambdaEnvironment.ExtraInfo.GetTermInfo(Environment.ExtraInfo, term).Type.Val(prepared.Type.Substitutions);
+                        var universalType = Core.LambdaEnvironment.ExtraInfo.GetTermInfo(prepared.ExtraInfo, term).IndependentType;
                         var converter = new PlainLambdaToUniversalConverter();
                         // The writer's layout is built from the converted result type; ' ' and 3
                         // go to ConsoleDataWriter unexplained.
-                        var writer = new ConsoleDataWriter(this, converter.ConvertType(prepared.Type.Substitutions, Environment.ExtraInfo, universalType), ' ', 3);
+                        var writer = new ConsoleDataWriter(this, converter.ConvertType(prepared.Type.Substitutions, prepared.ExtraInfo, universalType), ' ', 3);
                         // Runtime errors come back as a value and are printed here; exceptions
                         // from compile or type checking reach the outer catch instead.
                         converter.ConvertValue(false, prepared.Type.Substitutions, universalType, prepared.Thunk, writer).RunUnsafe(this).Do(val =>

@@ -29,8 +29,8 @@ namespace TreeLanguage
         {
             // Create the instance
             var instance = new Instance();
-            // Main calls Run2, which waits on a single Console.Read, not the Run1 loop.
-            instance.Run2();
+            // Run the read-eval-print loop
+            instance.Run1();
         }
     }
 }

@@ -54,6 +54,10 @@ namespace TreeLanguage.Core
 
         LazyFunction("@Action.FullBind", "<ACTION a> <FUNC a <ACTION b>> <FUNC STRING <ACTION b>>", "<ACTION b>", ActionBind),
 
+        LazyFunction(DoBlockTypeInfo.UnitFunctionName, "a", "<ACTION a>", (args) => StackMonad.Complete(new SimpleAction(args[0]))),
+
+        LazyFunction(DoBlockTypeInfo.BindFunctionName, "<ACTION a> <FUNC a <ACTION b>>", "<ACTION b>", DoBlockBind),
+
         LazyFunction("Control.Throw", "STRING:message", "a", (args) => args[0].Continue(msg => StackMonad.Fail<ILambdaValue>(new LambdaEvaluationException(((ILiteralValue<string>)msg).Value)))),
 
         LazyFunction("Control.Try", "a:value <FUNC STRING a>:catch", "a",
@@ -186,6 +190,15 @@ namespace TreeLanguage.Core
             error => args[2].Cast<ILambdaFunction>().Continue(func => LambdaFunctionHelpers.ApplyToSingle(func, StringValue.Create(error.Message)).CastContinue<SimpleAction>(result => result.Thunk)))));
     }
 
+    private static IStackAction<ILambdaValue> DoBlockBind(ICountable<IStackAction<ILambdaValue>> args)
+    {
+      // As ActionBind, with no handler: a failure of the source action is the failure of the
+      // whole block.
+      return args[0].Cast<SimpleAction>().Select(action =>
+        new SimpleAction(() =>
+          action.Thunk.Continue(actionValue => args[1].Cast<ILambdaFunction>().Continue(func => LambdaFunctionHelpers.ApplyToSingle(func, actionValue).CastContinue<SimpleAction>(result => result.Thunk)))));
+    }
+
     static ILambdaValue TextSplit(ICountable<ILambdaValue> args)
     {
       var text = ((ILiteralValue<string>)args[0]).Value;
@@ -274,7 +287,7 @@ namespace TreeLanguage.Core
 
     static string MakeSpecificFunctionName(BinaryOperator op)
     {
-      return PrependInternal(LambdaCompiler.GetGenericFunctionName(op));
+      return LambdaCompiler.GetCoreFunctionName(op);
     }
 
     static IStackAction<ILambdaValue> TextAppend(ICountable<IStackAction<ILambdaValue>> args)
