@@ -74,14 +74,14 @@ namespace TreeLanguage.Editable
     }
 
     /// <summary>
-    /// Returns newParameter as is when the old one is already the same object. A bound parameter is
-    /// kept, so a name in use is never renamed. Otherwise the new name is made unique and the old
-    /// evaluation mode is kept.
+    /// Returns newParameter as is when the current parameter is already that same object. A bound
+    /// parameter is kept, so a name in use is never renamed. Otherwise the new name is made unique
+    /// and the old evaluation mode is kept.
     /// </summary>
     public static ParameterElement ReplaceParameter(this IParameterzedEdiable parameterized, int index, ParameterElement oldParameter, ParameterElement newParameter)
     {
       var thisOldParameter = parameterized.Parameters.ItemAt(index);
-      if (ReferenceEquals(thisOldParameter, oldParameter))
+      if (ReferenceEquals(thisOldParameter, newParameter))
       {
         return newParameter;
       }

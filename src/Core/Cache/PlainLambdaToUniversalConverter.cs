@@ -60,6 +60,8 @@ namespace TreeLanguage.Core.Cache
                             // An action is written as the value of its thunk, typed by the
                             // composite's second member.
                             return Maybe.Just(StackMonad.Continue(thunk.Cast<SimpleAction>(), (SimpleAction action) => ConvertValue(async, substitutions, composite.Members[1], action.Thunk, writer)));
+                        case "SEQUENCE":
+                            return Maybe.Just(writer.ListAction(ConvertSequence(async, substitutions, composite.Members[1], thunk.Cast<ILambdaAction<ISequencePair<ILambdaValue>>>(), writer)));
                         case "LIST":
                             return Maybe.Just(writer.ListAction(ConvertList(async, substitutions, composite.Members[1], thunk.Cast<IListValue<ILambdaValue>>(), writer)));
                         case "STRUCT": {

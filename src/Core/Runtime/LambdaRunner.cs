@@ -31,14 +31,14 @@ namespace TreeLanguage.Core.Runtime
 			// Items that are not lambda actions, or whose source is not a term source, are dropped
 			// rather than failing.
 			return this.StackList.SelectEager(item =>
-					item.WhenAs<IStackAction<ILambdaValue>>()
+					item.Action.WhenAs<IStackAction<ILambdaValue>>()
 						.And(lsa => lsa.Source.WhenAs<TermLambdaSource>()))
 				.Purge();
 		}
 
 		private IEnumerable<IStackAction<ILambdaValue>> GetLambdaStackList()
 		{
-			return this.StackList.SelectEager(sa => sa.WhenAs<IStackAction<ILambdaValue>>()).Purge();
+			return this.StackList.SelectEager(sa => sa.Action.WhenAs<IStackAction<ILambdaValue>>()).Purge();
 		}
 	}
 

@@ -298,8 +298,9 @@ namespace TreeLanguage.Core.TypeChecking
         {
             // Replaces the outer placeholder first so the inner one is checked in its new context.
             // If that replacement fails, the result is an empty list.
-            return TypeChecker.SafeReplace(typeEnvironment, extraInfo.GetTermInfo(placeholder), replacement, extraInfo.ToBuilder(), Maybe.Nothing<CastInfo>()).ToMaybe()
-                .Select(() => PlaceholderCandidates(generator, typeEnvironment, extraInfo, innerPlaceholder, candidateType, keyGetter))
+            var replacedExtraInfo = extraInfo.ToBuilder();
+            return TypeChecker.SafeReplace(typeEnvironment, extraInfo.GetTermInfo(placeholder), replacement, replacedExtraInfo, Maybe.Nothing<CastInfo>()).ToMaybe()
+                .Select(() => PlaceholderCandidates(generator, typeEnvironment, replacedExtraInfo, innerPlaceholder, candidateType, keyGetter))
                 .Else(() => new List<ILambdaTerm>());
         }
 
