@@ -21,43 +21,12 @@ namespace TreeLanguage.Tests
     /// </summary>
     public class DataTests
     {
-        private class DataContext : IContext, IThreadLogger
-        {
-            public readonly List<string> Logged = new List<string>();
-            public IThreadLogger Logger => this;
-            public Task PrepareForExecution() => Task.FromResult(false);
-            public Task PrepareForEdition() => Task.FromResult(false);
-            public void Log(LogType type, string status, string message) => Logged.Add(type + " " + message);
-        }
-
         private static readonly UniversalType Num = UniversalSimpleType.Number;
         private static readonly UniversalType Str = UniversalSimpleType.String;
 
         private static UniversalObjectType Obj(params (string Name, UniversalType Type)[] members)
         {
             return new UniversalObjectType(members.Select(m => new UniversalObjectMember(m.Name, m.Type)).ToArray());
-        }
-
-        /// <summary>
-        /// Compiles and prepares the term as Instance.Run1 does, and runs its value into the writer
-        /// made for the converted type.
-        /// </summary>
-        private static T Write<T>(string text, Func<UniversalType, T> createWriter, ITypeEnvironment environment = null) where T : IUniversalDataWriter
-        {
-            var term = LambdaCompiler.CompileTerm(InternalTermSource.Generator, text);
-            var prepared = TypeEnvironment.PrepareToRun(environment ?? BuiltInEnvironment.Instance, term, false);
-            var type = Core.LambdaEnvironment.ExtraInfo.GetTermInfo(prepared.ExtraInfo, term).IndependentType;
-            var converter = new PlainLambdaToUniversalConverter();
-            var writer = createWriter(converter.ConvertType(prepared.Type.Substitutions, prepared.ExtraInfo, type));
-            converter.ConvertValue(false, prepared.Type.Substitutions, type, prepared.Thunk, writer).RunUnsafe(new DataContext()).ResultOrThrow();
-            return writer;
-        }
-
-        private static string ToJson(string text, Formatting formatting = Formatting.None, ITypeEnvironment environment = null)
-        {
-            var json = new StringWriter();
-            Write(text, type => new JSONDataWriter(json, type) { Formatting = formatting, Indentation = 1 }, environment).Dispose();
-            return json.ToString().Replace("\r", "");
         }
 
         /// <summary>
@@ -70,7 +39,7 @@ namespace TreeLanguage.Tests
             var json = new StringWriter();
             using (var writer = new JSONDataWriter(json, reader.Type))
             {
-                new PlainLambdaToUniversalConverter().ConvertValue(false, Substitutions.Empty, converter.ConvertType(reader.Type), value, writer).RunUnsafe(new DataContext()).ResultOrThrow();
+                new PlainLambdaToUniversalConverter().ConvertValue(false, Substitutions.Empty, converter.ConvertType(reader.Type), value, writer).RunUnsafe(new TestContext()).ResultOrThrow();
             }
             return json.ToString();
         }
@@ -87,7 +56,7 @@ namespace TreeLanguage.Tests
         [InlineData("#{x: [1]}", Formatting.Indented, "{\n \"x\": [\n  1.0\n ]\n}")]
         public void JsonDataWriterWritesEachKindOfValue(string text, Formatting formatting, string json)
         {
-            Assert.Equal(json, ToJson(text, formatting));
+            Assert.Equal(json, TestContext.ToJson(text, null, formatting));
         }
 
         [Theory]
@@ -95,8 +64,8 @@ namespace TreeLanguage.Tests
         [InlineData(Formatting.Indented, "Info Execution Result: \n{\n \"x\": [\n  1.0,\n  2.0\n ]\n}")]
         public void JsonDataLoggerLogsTheResultOnceWhenTheValueIsComplete(Formatting formatting, string logged)
         {
-            var context = new DataContext();
-            Write("#{x: [1 2]}", type => new JSONDataLogger(type, context) { Formatting = formatting, Indentation = 1 });
+            var context = new TestContext();
+            TestContext.Write("#{x: [1 2]}", type => new JSONDataLogger(type, context) { Formatting = formatting, Indentation = 1 });
             Assert.Equal(new[] { logged }, context.Logged.Select(line => line.Replace("\r", "")));
         }
 
@@ -112,7 +81,7 @@ namespace TreeLanguage.Tests
             var path = Path.GetTempFileName();
             try
             {
-                Write(text, type => new XmlDataWriter(type, path, "rows", "row")).Dispose();
+                TestContext.Write(text, type => new XmlDataWriter(type, path, "rows", "row")).Dispose();
                 Assert.Equal("<?xml version=\"1.0\" encoding=\"utf-8\"?>\n" + xml, File.ReadAllText(path).Replace("\r", ""));
             }
             finally
@@ -125,7 +94,7 @@ namespace TreeLanguage.Tests
         public void JsonDataWriter2FactoryBuildsItsText()
         {
             var factory = new JSONDataWriter2Factory();
-            Write("#{a: 1 b: [\"x\" \"y\"]}", type => new JSONItemWriter(factory, type, ""));
+            TestContext.Write("#{a: 1 b: [\"x\" \"y\"]}", type => new JSONItemWriter(factory, type, ""));
             Assert.Equal("{ a: 1 b: [ x y  ]  } ", factory.Builder.ToString());
         }
 
@@ -143,7 +112,7 @@ namespace TreeLanguage.Tests
                 kind == "Json" ? new JSONDataWriter(new StringWriter(), type)
                 : kind == "Debug" ? new DebugDataWriter(type)
                 : (IUniversalDataWriter)new DummyDataWriter(type);
-            Write("[#{a: 1 b: [\"x\"]}]", create);
+            TestContext.Write("[#{a: 1 b: [\"x\"]}]", create);
 
             var type = Obj(("a", Num));
             Assert.Throws<NotSupportedException>(() => create(type).PropertyName("a"));
@@ -163,7 +132,7 @@ namespace TreeLanguage.Tests
         public void AValueWrittenToJsonReadsBackTheSame(string text)
         {
             var json = new StringWriter();
-            var type = Write(text, t => new JSONDataWriter(json, t)).Type;
+            var type = TestContext.Write(text, t => new JSONDataWriter(json, t)).Type;
             Assert.Equal(json.ToString(), ReadBack(new JSONDataReader(json.ToString(), type)));
             Assert.Equal(json.ToString(), ReadBack(new ForgivingJsonDataReader(json.ToString(), type)));
         }
@@ -308,9 +277,9 @@ F = \&a *b.(a + b)
                 var environment = Build(read);
                 foreach (var term in new[] { "(Describe.Name 5)", "P", "D", "(F 1 2)" })
                 {
-                    Assert.Equal(ToJson(term, environment: Build(elements)), ToJson(term, environment: environment));
+                    Assert.Equal(TestContext.ToJson(term, Build(elements)), TestContext.ToJson(term, environment));
                 }
-                Assert.Equal("{\"x\":1.0,\"y\":[true]}", ToJson("P", environment: environment));
+                Assert.Equal("{\"x\":1.0,\"y\":[true]}", TestContext.ToJson("P", environment));
             }
             finally
             {

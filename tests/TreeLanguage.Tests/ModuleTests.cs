@@ -33,22 +33,7 @@ Even = \n.(@.If (n == 0) True (Odd (n - 1)))
 Odd = \n.(@.If (n == 0) False (Even (n - 1)))
 ";
 
-        /// <summary>
-        /// Runs a term in an environment as Instance.Run1 does, writing the value as JSON.
-        /// </summary>
-        public static string Run(ITypeEnvironment environment, string termText)
-        {
-            var term = LambdaCompiler.CompileTerm(InternalTermSource.Generator, termText);
-            var prepared = TypeEnvironment.PrepareToRun(environment, term, false);
-            var universalType = Core.LambdaEnvironment.ExtraInfo.GetTermInfo(prepared.ExtraInfo, term).IndependentType;
-            var converter = new PlainLambdaToUniversalConverter();
-            var text = new StringWriter();
-            using (var writer = new JSONDataWriter(text, converter.ConvertType(prepared.Type.Substitutions, prepared.ExtraInfo, universalType)))
-            {
-                converter.ConvertValue(false, prepared.Type.Substitutions, universalType, prepared.Thunk, writer).RunUnsafe(new TestContext()).ResultOrThrow();
-            }
-            return text.ToString();
-        }
+        public static string Run(ITypeEnvironment environment, string termText) => TestContext.ToJson(termText, environment);
 
         private static ITypeEnvironment Build(string moduleText)
         {
@@ -83,13 +68,6 @@ Odd = \n.(@.If (n == 0) False (Even (n - 1)))
         {
             var error = Assert.ThrowsAny<Exception>(() => Build(moduleText));
             Assert.Contains(message, error.Message);
-        }
-
-        public class TestContext : IContext
-        {
-            public IThreadLogger Logger => null;
-            public Task PrepareForExecution() => Task.CompletedTask;
-            public Task PrepareForEdition() => Task.CompletedTask;
         }
     }
 }

@@ -19,22 +19,6 @@ namespace TreeLanguage.Tests
 {
     public class RunnerTests
     {
-        /// <summary>
-        /// A context like Instance's, that keeps what is logged instead of printing it.
-        /// </summary>
-        private class TestContext : IContext, IThreadLogger
-        {
-            public readonly StringBuilder Logged = new StringBuilder();
-
-            public IThreadLogger Logger => this;
-
-            public Task PrepareForExecution() => Task.FromResult(false);
-
-            public Task PrepareForEdition() => Task.FromResult(false);
-
-            public void Log(LogType type, string status, string message) => Logged.Append(message);
-        }
-
         private static RunInfo Prepare(string code)
         {
             var term = LambdaCompiler.TryCompileTerm(InternalTermSource.Generator, code).Value;
@@ -194,7 +178,7 @@ namespace TreeLanguage.Tests
             var result = new PlainLambdaToUniversalConverter().ConvertValue(false, Substitutions.Empty, type, Sequence(1, 2, 3).Cast<ILambdaValue>(), writer).RunUnsafe(context);
 
             Assert.True(result.HasValue, result.HasValue ? "" : result.Error.Message);
-            Assert.Equal("[ 1 2 3 ]", string.Join(" ", context.Logged.ToString().Split(new[] { ' ', '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries)));
+            Assert.Equal("[ 1 2 3 ]", string.Join(" ", string.Concat(context.Logged).Replace("Info", "").Split(new[] { ' ', '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries)));
         }
 
         [Fact]
