@@ -158,7 +158,7 @@ namespace TreeLanguage.Core
         LazyFunction("@List.Array", "<LIST a>:list", "<LIST a>", ListToArray),
 
         LazyFunction(PrependInternal("MeasureTime"), "a", 
-          "<STRUCT <PARAMETERS <MEMBER var NUM> <MEMBER var a>>>", Doc("Measures the time it takes to evaluate the given expression."), 
+          "<STRUCT <PARAMETERS NUM a>>", Doc("Measures the time it takes to evaluate the given expression."), 
           (args) => MeasureTime(args[0])),
 
         // Math Functions

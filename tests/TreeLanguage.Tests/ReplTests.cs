@@ -36,6 +36,7 @@ namespace TreeLanguage.Tests
         [InlineData(":(String.Length \"a\")", "Info \"NUM\"")]
         [InlineData("(Pair.Read (Pair.Create 1 2) \\a b.(a + b))", "Info 3")]
         [InlineData("\\x.x", "Info \"function (x)\"")]
+        [InlineData("(\\\\t v.(v + 1) (@.MeasureTime (2 + 3)))", "Info 6")]
         [InlineData(":t 42", "Info 42")]
         public void PrintsTheValueOfAnExpression(string line, string printed)
         {
