@@ -49,7 +49,7 @@ namespace TreeLanguage
 
         /// <summary>
         /// Read-eval loop. Each line is either a named definition or an expression; it stops on
-        /// "exit". ReadLine returns null at end of input, and StartsWith would then throw.
+        /// "exit" or at the end of input, where ReadLine returns null.
         /// </summary>
         public void Run1()
         {
@@ -57,7 +57,7 @@ namespace TreeLanguage
             {
                 var inputText = Console.ReadLine();
 
-                if (inputText == "exit")
+                if (inputText == null || inputText == "exit")
                     break;
 
                 // A leading ":t " is only removed; the rest of the line is handled like any other
@@ -137,8 +137,9 @@ namespace TreeLanguage
                         });
                     });
                 }
-                catch (OutOfMemoryException)
+                catch (OutOfMemoryException e)
                 {
+                    Console.WriteLine("ERROR: " + e.Message);
                 }
                 catch (Exception e)
                 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -409,11 +410,11 @@ namespace TreeLanguage.Core
       var value = arg[0];
       try
       {
-        // Double.Parse uses the current culture, so "1,5" and "1.5" can parse differently on
-        // different machines. True converts to 1 and false to 0. Any failure, including an
-        // unsupported value type, is rethrown as an evaluation exception.
+        // Text is read with the invariant culture, as number literals are. True converts to 1 and
+        // false to 0. Any failure, including an unsupported value type, is rethrown as an
+        // evaluation exception.
         return Maybe.Just(value).Switch<ILiteralValue<double>>(
-          val => Maybe.WhenAs<ILiteralValue<string>>(val).Select(s => new NumberValue(Double.Parse(s.Value))),
+          val => Maybe.WhenAs<ILiteralValue<string>>(val).Select(s => new NumberValue(Double.Parse(s.Value, CultureInfo.InvariantCulture))),
           val => Maybe.WhenAs<ILiteralValue<bool>>(val).Select(b => new NumberValue(b.Value ? 1 : 0)),
           val => Maybe.WhenAs<ILiteralValue<double>>(val).Select(d => d)
         ).ElseThrow(() => new Exception($"Cannot convert '{value}' to number."));

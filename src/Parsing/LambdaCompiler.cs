@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization.Json;
@@ -492,9 +493,7 @@ namespace TreeLanguage.Parsing
                 case TokenType.DO_BLOCK:
                     return CompileDoBlock(generator, specificTermNode);
                 case TokenType.NUMBER:
-                    // double.Parse uses the current culture, so the decimal separator it accepts
-                    // depends on the machine's settings.
-                    return generator.Term.CreateNumber(double.Parse(specificTermNode.Token.Text));
+                    return generator.Term.CreateNumber(double.Parse(specificTermNode.Token.Text, CultureInfo.InvariantCulture));
                 case TokenType.STRING:
                     string content = Deserialize<string>(specificTermNode.Child(TokenType.TEXT).Token.Text);
                     return generator.Term.CreateString(content);

@@ -214,7 +214,6 @@ namespace TreeLanguage.Parsing
                 tree.Errors.Add(new ParseError("Unexpected token '" + cur.Text.Replace("\n","") + "' found. Expected " + TokenType.LT.ToString(), ParseError.ErrorTypes.UnexpectedToken, 0, cur.StartPos, cur.StartPos, cur.Length));
                 return;
             }
-            ParseTYPE(node);
             do
             {
                 ParseTYPE(node);

@@ -451,7 +451,7 @@ namespace TreeLanguage.Parsing
           result.Text = Input.Substring(result.StartPos, matchedSymbolLength);
           result.Type = (TokenType)matchedSymbol;
         }
-        else if (result.StartPos < result.EndPos - 1)
+        else if (result.StartPos < Input.Length)
         {
           // no token matched the current string so we
           // return the first character as an error token

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using TreeLanguage.Core;
 using TreeLanguage.Core.TypeChecking;
@@ -33,6 +34,29 @@ namespace TreeLanguage.Tests
             var term = Term(input);
             Assert.Equal(kind, term.TermKind);
             Assert.Equal(code, term.Code.Replace("\r", ""));
+        }
+
+        [Fact]
+        public void ANumberLiteralReadsTheSameInEveryCulture()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                Assert.Equal(1.5, Assert.IsAssignableFrom<ILiteralTerm<double>>(Term("1.5")).Value);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Theory]
+        [InlineData("<STRUCT <PARAMETERS>>")]
+        [InlineData("<STRUCT <PARAMETERS NUM a>>")]
+        public void ACompositeTypeTakesOneOrMoreMembers(string type)
+        {
+            Assert.Empty(CustomParser.Parse(type, Parser.ParseType).Errors);
         }
 
         [Fact]

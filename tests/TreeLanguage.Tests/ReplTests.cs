@@ -10,14 +10,19 @@ namespace TreeLanguage.Tests
         /// <summary>
         /// Types the lines into Instance.Run1, ending with "exit", and returns what it printed.
         /// </summary>
-        public static string Run(params string[] lines)
+        public static string Run(params string[] lines) => RunInput(string.Join("\n", lines) + "\nexit\n");
+
+        /// <summary>
+        /// Gives Instance.Run1 the text as its whole input and returns what it printed.
+        /// </summary>
+        public static string RunInput(string text)
         {
             var input = Console.In;
             var output = Console.Out;
             var printed = new StringWriter();
             try
             {
-                Console.SetIn(new StringReader(string.Join("\n", lines) + "\nexit\n"));
+                Console.SetIn(new StringReader(text));
                 Console.SetOut(printed);
                 new Instance().Run1();
             }
@@ -105,6 +110,12 @@ namespace TreeLanguage.Tests
         public void AParseErrorIsPrinted()
         {
             Assert.StartsWith("ERROR: ", Run("(1 +").Trim());
+        }
+
+        [Fact]
+        public void TheLoopEndsAtTheEndOfInput()
+        {
+            Assert.Equal("Info 42", RunInput("42\n").Trim());
         }
 
         [Fact]
