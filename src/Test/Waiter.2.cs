@@ -42,10 +42,12 @@ namespace TreeLanguage.Test
         /// </summary>
         private void KillTimer()
         {
-            if (Timer != null)
+            // The field is taken and cleared in one step, so a tick racing Precipitate cannot
+            // dispose a timer twice or find the field already cleared.
+            var timer = Interlocked.Exchange(ref this.Timer, null);
+            if (timer != null)
             {
-                Timer.Dispose();
-                Timer = null;
+                timer.Dispose();
             }
         }
 
@@ -54,13 +56,11 @@ namespace TreeLanguage.Test
         /// </summary>
         protected void OnCallbackFunction()
         {
-            if (this.CallbackFunction != null)
+            // Taking and clearing the field in one step before the call means a tick racing
+            // Precipitate cannot run the action twice.
+            var function = Interlocked.Exchange(ref this.CallbackFunction, null);
+            if (function != null)
             {
-                var function = this.CallbackFunction;
-                // Clearing the field before the call means a tick racing Precipitate cannot run
-                // the action twice.
-                this.CallbackFunction = null;
-
                 function();
             }
         }

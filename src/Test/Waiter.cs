@@ -49,10 +49,12 @@ namespace Test
         /// </summary>
         private void KillTimer()
         {
-            if (Timer != null)
+            // The field is taken and cleared in one step, so a tick racing Precipitate cannot
+            // dispose a timer twice or find the field already cleared.
+            var timer = Interlocked.Exchange(ref this.Timer, null);
+            if (timer != null)
             {
-                Timer.Dispose();
-                Timer = null;
+                timer.Dispose();
             }
         }
 
@@ -61,13 +63,12 @@ namespace Test
         /// </summary>
         protected void OnCallbackFunction()
         {
-            if (this.CallbackFunction != null)
+            // The callback field is taken and cleared in one step before invoking, so a second
+            // Complete (timer tick racing Precipitate) finds nothing to run and the action fires at
+            // most once.
+            var function = Interlocked.Exchange(ref this.CallbackFunction, null);
+            if (function != null)
             {
-                // The callback field is cleared before invoking, so a second Complete (timer tick
-                // racing Precipitate) finds nothing to run and the action fires at most once.
-                var function = this.CallbackFunction;
-                this.CallbackFunction = null;
-
                 function();
             }
         }

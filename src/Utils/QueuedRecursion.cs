@@ -26,12 +26,21 @@ namespace TreeLanguage.Utils
             // run in order after it finishes.
             if (this.Queue.Count > 1) { return; }
 
-            while (this.Queue.Count > 0)
+            try
             {
-                // The action stays queued while it runs. Nested calls therefore see a count above
-                // 1 and only queue. It is dequeued only after it has finished.
-                this.Queue.Peek()();
-                this.Queue.Dequeue();
+                while (this.Queue.Count > 0)
+                {
+                    // The action stays queued while it runs. Nested calls therefore see a count above
+                    // 1 and only queue. It is dequeued only after it has finished.
+                    this.Queue.Peek()();
+                    this.Queue.Dequeue();
+                }
+            }
+            finally
+            {
+                // If an action throws, it and the actions queued after it are dropped, so the next
+                // Run starts on an empty queue.
+                this.Queue.Clear();
             }
         }
 

@@ -38,17 +38,23 @@ namespace TreeLanguage.Utils
 
             this._Running = true;
 
-            while (this._PendingAction != null)
+            try
             {
-                var action2 = this._PendingAction;
-                // The slot is cleared before the call, so the action can schedule its successor.
-                this._PendingAction = null;
-                action2();
+                while (this._PendingAction != null)
+                {
+                    var action2 = this._PendingAction;
+                    // The slot is cleared before the call, so the action can schedule its successor.
+                    this._PendingAction = null;
+                    action2();
+                }
             }
-
-            // If an action throws, this line is skipped and _Running stays true. Later Run calls
-            // then only queue their actions and never run them.
-            this._Running = false;
+            finally
+            {
+                // If an action throws, its pending successor is dropped and the instance is left
+                // ready for the next Run.
+                this._PendingAction = null;
+                this._Running = false;
+            }
         }
     }
 }

@@ -149,8 +149,8 @@ namespace TreeLanguage.Utils
         {
             get
             {
-                // The list is read under the task's stack lock, but the snapshot may change as
-                // soon as it is returned.
+                // The list is copied under the task's stack lock, but the copy may be out of date
+                // as soon as it is returned.
                 return this._Task.StackList;
             }
         }

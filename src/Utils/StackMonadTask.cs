@@ -102,17 +102,22 @@ namespace TreeLanguage.Utils
                         // or Stop. Unlock takes the lock again when the using block ends.
                         using (new Unlock(this.StateLock))
                         {
+                            var pause = false;
                             // StackLock keeps StackList readers from seeing the stack in the
                             // middle of a change.
                             lock (this.StackLock)
                             {
-                                // An action that returns true forces a pause and turns on debug
-                                // mode. From then on every later step raises StackChanged.
-                                if (item.Run(this.Stack, this.Canceller.Token, taskContext))
-                                {
-                                    this._Debug = true;
-                                    this._Pause();
-                                }
+                                pause = item.Run(this.Stack, this.Canceller.Token, taskContext);
+                            }
+
+                            // An action that returns true forces a pause and turns on debug
+                            // mode. From then on every later step raises StackChanged. The pause
+                            // goes through Pause, under StateLock, so it does not overwrite a
+                            // Stop that the host asked for at the same moment.
+                            if (pause)
+                            {
+                                this._Debug = true;
+                                this.Pause();
                             }
 
                             // In debug mode the host is told after each step so that it can show
@@ -183,12 +188,12 @@ namespace TreeLanguage.Utils
             ICountable<StackItem>
             GetStackList()
         {
-            // The lock keeps the stack from changing while it is being read. The returned
-            // countable is built from the live list and is not copied here.
+            // The lock keeps the stack from changing while it is being copied. The returned
+            // countable is that copy, so the run may change the stack while it is enumerated.
             lock (this.StackLock)
             {
                 return
-                    this.Stack.AsCountable();
+                    this.Stack.ToCountable();
             }
         }
 

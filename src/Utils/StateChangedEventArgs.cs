@@ -5,7 +5,7 @@ namespace TreeLanguage.Utils
   /// </summary>
   public class StateChangedEventArgs: System.EventArgs
   {
-    private readonly RunningState State;
+    public readonly RunningState State;
     public StateChangedEventArgs(RunningState runningState)
     {
       State = runningState;
