@@ -40,11 +40,11 @@ namespace TreeLanguage.Core
                     TypeVariable aVar = (TypeVariable)a;
                     if (!typeVarMap.TryGetValue(aVar, out var bVar))
                     {
-                        // The map is only checked from a to b, so two variables in a can still map
-                        // to the same variable in b.
+                        // A variable of b already paired with another variable of a is refused, so
+                        // the renaming stays one-to-one.
                         bVar = (TypeVariable) b;
 
-                        if (!aVar.Constraints.SetEquals(bVar.Constraints))
+                        if (typeVarMap.ContainsValue(bVar) || !aVar.Constraints.SetEquals(bVar.Constraints))
                         {
                             return false;
                         }

@@ -50,10 +50,10 @@ namespace TreeLanguage.Core.TypeChecking
 						if (ma != mb) return false;
 						break;
 					case TypeKind.Named:
-						var na = (NamedType)ma;
-						var nb = (NamedType)mb;
+						var na = (ma as NamedType)?.Name ?? ((TempNamedType)ma).Name;
+						var nb = (mb as NamedType)?.Name ?? ((TempNamedType)mb).Name;
 
-						if (na.Name != nb.Name) return false;
+						if (na != nb) return false;
 						break;
 					case TypeKind.Composite:
 						var ia = (CompositeType)ma;

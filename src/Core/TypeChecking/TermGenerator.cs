@@ -243,9 +243,9 @@ namespace TreeLanguage.Core.TypeChecking
                                 .SelectMany(kvp => kvp.Value)
                                 .ToDictionary(var => (ICodedElement)var, var => (ICodedElement)app.Arguments[paramIndexes[var.Name]]);
 
-                            // The substitution is run on the abstraction node with the occurrence
-                            // map built above.
-                            return (ILambdaTerm)InternalTermSource.Generator.Replace(abs, replacements);
+                            // The substitution is run on the abstraction's body with the occurrence
+                            // map built above, so the result is the reduced body.
+                            return (ILambdaTerm)InternalTermSource.Generator.Replace(abs.Body, replacements);
                         }))
                 .Else(term);
         }
