@@ -100,7 +100,7 @@ namespace TreeLanguage.Tests
 
         /// <summary>
         /// Each writer walks JSONItem's cursor: a whole value goes through, and a call the type does
-        /// not allow at that point fails.
+        /// not allow at that point fails. None can be cloned.
         /// </summary>
         [Theory]
         [InlineData("Json")]
@@ -121,6 +121,7 @@ namespace TreeLanguage.Tests
             writer.StartObject();
             Assert.Throws<NotSupportedException>(() => writer.Value(1.0));
             Assert.Throws<NotSupportedException>(() => writer.EndArray());
+            Assert.Throws<NotSupportedException>(() => writer.Clone());
         }
 
         [Theory]
@@ -147,6 +148,9 @@ namespace TreeLanguage.Tests
             Assert.Equal("[]", ReadBack(new ForgivingJsonDataReader("null", list)));
             Assert.Equal("[1.0,2.0]", ReadBack(new ForgivingJsonDataReader("[1,null,2]", list)));
             Assert.Equal("{\"value\":5.0}", ReadBack(new ForgivingJsonDataReader("5", Obj(("value", Num)))));
+            var nested = Obj(("o", Obj(("x", Num), ("s", Str))));
+            Assert.Equal("{\"o\":{\"x\":0.0,\"s\":\"\"}}", ReadBack(new ForgivingJsonDataReader("{}", nested)));
+            Assert.Equal("{\"o\":{\"x\":0.0,\"s\":\"\"}}", ReadBack(new ForgivingJsonDataReader("{\"o\":null}", nested)));
         }
 
         /// <summary>

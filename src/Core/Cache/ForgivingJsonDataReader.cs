@@ -70,6 +70,11 @@ namespace TreeLanguage.Core.Cache
                     var overworkedReader = new ForgivingJsonDataReader(Token, prop.Type);
                     return overworkedReader;
                 }
+                else if (Token == null || Token.Type == JTokenType.Null || Token.Type == JTokenType.Undefined)
+                {
+                    // An object that is absent or null reads each of its properties as defaults.
+                    return new ForgivingJsonDataReader((JToken)null, prop.Type);
+                }
                 else
                 {
                     throw new InvalidOperationException("Token is not an object.");

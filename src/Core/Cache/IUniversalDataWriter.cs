@@ -3,9 +3,9 @@ using System;
 namespace TreeLanguage.Core.Cache
 {
     /// <summary>
-    /// Start and End calls must pair up. Within an object, PropertyName comes before each value,
-    /// and within an array, PropertyIndex does. The writer is disposable, so dispose it when
-    /// writing ends.
+    /// Start and End calls must pair up. Within an object, PropertyName or PropertyIndex comes
+    /// before each value; within an array, the values follow one another. The writer is disposable,
+    /// so dispose it when writing ends.
     /// </summary>
     public interface IUniversalDataWriter : IDisposable
     {

@@ -106,11 +106,11 @@ namespace TreeLanguage.Core.Cache
         }
 
         /// <summary>
-        /// The clone shares the current item, so both writers continue from the same position. The
-        /// clone is a plain JSONItemWriter, so a subclass's OnLastItemWritten does not carry over.
+        /// A second writer would share the factory and its output, so their writes would mix into
+        /// one output; cloning is therefore refused.
         /// </summary>
         public IUniversalDataWriter Clone() {
-            return new JSONItemWriter(Type, CurrentItem);
+            throw new NotSupportedException("Can't clone a JSONItemWriter.");
         }
 
         protected virtual void Dispose(bool disposing)

@@ -29,7 +29,7 @@ namespace TreeLanguage.Core.Cache
         public XmlJsonItemFactory(
             XmlWriter xmlWriter,
             UniversalType type,
-            String rootName = DEFAULT_ITEM_NAME,
+            String rootName = DEFAULT_ROOT_NAME,
             String itemName = DEFAULT_ITEM_NAME)
         {
             Writer = xmlWriter;
