@@ -55,9 +55,11 @@ namespace TreeLanguage.Core
 		{
 			if (this.Contents.Count == 0)
 				throw new InvalidOperationException("Can't modify an empty do-block region.");
-			// Start data must parse to a JSON object for these casts to hold; the key is removed
+			// Start data that is not a JSON object is read as GetData reads it; the key is removed
 			// first because Add throws on an existing key.
-			var data = JSONDataReader.ParseJToken(this.Start.Data);
+			JToken data;
+			try { data = (JObject)JSONDataReader.ParseJToken(this.Start.Data); }
+			catch { data = JObject.FromObject(this.GetData()); }
 			((JObject)data).Remove("Collapsed");
 			((JObject)data).Add("Collapsed", new JValue(value));
 			// Returns a new start item with the same successor; this region is not changed.

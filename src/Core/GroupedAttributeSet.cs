@@ -8,10 +8,7 @@ namespace TreeLanguage.Core
 {
     public class GroupedAttributeSet
     {
-        /// <summary>
-        /// Empty is never assigned here, so it stays null unless set elsewhere.
-        /// </summary>
-        public static readonly GroupedAttributeSet Empty;
+        public static readonly GroupedAttributeSet Empty = new GroupedAttributeSet(ImmutableDictionary<Type, ILinkedList<ITypeAttribute>>.Empty);
 
         public const string DefaultName = "param";
 

@@ -183,6 +183,20 @@ namespace TreeLanguage.Tests
             Assert.False(movedRegion.ToggleCollapsed().GetRegion().GetData().Collapsed);
         }
 
+        [Theory]
+        [InlineData("R")]
+        [InlineData("42")]
+        public void ARegionWithPlainTextDataCollapsesAndExpandsAsACommentRegion(string text)
+        {
+            var doBlock = (IDoBlockTerm)Compile("{ $regionstart \"" + text + "\" (Action.Return 1) $regionend (Action.Return 2) }");
+            var collapsed = RegionAt(Regions(doBlock), 0).ToggleCollapsed().GetRegion();
+
+            Assert.True(collapsed.GetData().Collapsed);
+            Assert.Equal(text, collapsed.GetData().Name);
+            Assert.Equal(RegionType.Comment, collapsed.GetData().Type);
+            Assert.False(collapsed.ToggleCollapsed().GetRegion().GetData().Collapsed);
+        }
+
         [Fact]
         public void RegionOperationsInsertClearReplaceAndRemoveRegions()
         {

@@ -28,7 +28,7 @@ namespace TreeLanguage.Core.Runtime
 
 		public T this[int index]
 		{
-			get { return _Source[Offset + index]; }
+			get { return index < 0 ? throw new ArgumentOutOfRangeException(nameof(index)) : _Source[Offset + index]; }
 		}
 
 		public int Count

@@ -62,9 +62,7 @@ namespace TreeLanguage.Core.Runtime
 
         public static string Stringify(double value)
         {
-            // Uses the current culture's number format, so the decimal separator can differ
-            // between machines.
-            return value.ToString();
+            return value.ToString(System.Globalization.CultureInfo.InvariantCulture);
         }
 
         public override string StringifyValue(StringifyOptions options)

@@ -29,7 +29,7 @@ namespace TreeLanguage.Core.Runtime
 				this.Values.SelectEager(
 					value => LambdaValue.Stringify(value, options))
 				.AsLinkedList().Sequence(),
-				values => LambdaStackMonad.Complete(string.Format("#{{ {0}}}", string.Join("", values.Select(val => $"?: {val}")))));
+				values => LambdaStackMonad.Complete(string.Format("#{{ {0}}}", string.Join(" ", values.Select(val => $"?: {val}")))));
 		}
 
 		public T Read<T>(Func<ICountable<IStackAction<ILambdaValue>>, T> reader)
