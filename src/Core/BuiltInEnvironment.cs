@@ -100,7 +100,7 @@ namespace TreeLanguage.Core
 
         StrictFunction("String.Split", "STRING:input STRING:pattern", "<LIST STRING>", TextSplit),
 
-        LazyFunction("String.Format", "STRING:format <LIST STRING>:parameters", "STRING", Doc("Emulates C#'s Format."), StringFromat),
+        LazyFunction("String.Format", "STRING:format <LIST STRING>:parameters", "STRING", Doc("Emulates C#'s Format."), StringFormat),
 
         LazyFunction("@String.Concat", "<LIST STRING>", "STRING", Doc("Concatenates a list of strings."),
           args => args[0].Continue(list => TextConcat((IListValue<ILambdaValue>)list))),
@@ -334,7 +334,7 @@ namespace TreeLanguage.Core
 
     static IStackAction<ILambdaValue> ListToArray(ICountable<IStackAction<ILambdaValue>> args) => args[0].CastContinue<IListValue<ILambdaValue>>(list => list.ToCountable());
 
-    static IStackAction<ILambdaValue> StringFromat(ICountable<IStackAction<ILambdaValue>> args)
+    static IStackAction<ILambdaValue> StringFormat(ICountable<IStackAction<ILambdaValue>> args)
     {
       return args[0].CastContinue<ILiteralValue<string>>(format => args[1].CastContinue<IListValue<ILambdaValue>>(list =>
       {

@@ -98,7 +98,7 @@ namespace TreeLanguage.Core
 			return generator.Join(this.GetAllItems()).Value;
 		}
 
-		public ILambdaTerm GetRunnableTern()
+		public ILambdaTerm GetRunnableTerm()
 		{
 			if (this.Contents.Count == 0)
 				throw new InvalidOperationException("Can't run an empty do-block region.");

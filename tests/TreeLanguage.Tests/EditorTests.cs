@@ -210,7 +210,7 @@ namespace TreeLanguage.Tests
             Assert.Equal("(Action.Return 1) (Action.Return 2) (Action.Return 3)", Flat(Generator.CreateDoBlock(region.Unlock()).Code).Trim('{', '}', ' '));
             Assert.Equal("start (Action.Return 1) (Action.Return 2) end", Items(Generator.CreateDoBlock(region.GenerateItem())));
             Assert.Equal("(Action.Return 2)", region.GetTypableTerm().Code);
-            Assert.Equal("(ACTION NUM)", TypeEnvironment.PrepareToRun(BuiltInEnvironment.Instance, region.GetRunnableTern()).Type.ToString());
+            Assert.Equal("(ACTION NUM)", TypeEnvironment.PrepareToRun(BuiltInEnvironment.Instance, region.GetRunnableTerm()).Type.ToString());
         }
 
         [Fact]
