@@ -826,9 +826,9 @@ namespace TreeLanguage.Core
         {
             // A struct-applied abstraction gets an extra leading backslash. For example, "\x y.f"
             // becomes "\\x y.f".
-            string posfix = term.ApplyToStruct ? "\\" : "";
+            string prefix = term.ApplyToStruct ? "\\" : "";
             return
-                posfix + "\\" +
+                prefix + "\\" +
                 String.Join(" ", term.Parameters.SelectEager(arg => arg.Code)) +
                 "." + term.Body.Code;
         }

@@ -202,36 +202,36 @@ namespace TreeLanguage.Core
 
                         if (!usagesForVar.TryGetValue(usageType, out var mutable))
                         {
-                            AssignmentInfo info2;
+                            AssignmentInfo assignmentInfo;
                             if (globalItem.Kind == GlobalItemKind.ClassMember)
                             {
                                 var classMember = (ClassMemberGlobalItem)globalItem;
-                                info2 = FindClassMemberImplementation(env, extraInfo, parent.Substitutions, classMember.Class, usage.Name, usageType);
+                                assignmentInfo = FindClassMemberImplementation(env, extraInfo, parent.Substitutions, classMember.Class, usage.Name, usageType);
                             }
                             else
                             {
-                                info2 = ((AssignmentGlobalItem) globalItem).AssignmentInfo;
+                                assignmentInfo = ((AssignmentGlobalItem) globalItem).AssignmentInfo;
                             }
                             
                             // Copies of one name are numbered from 1 in creation order, for
                             // example "map^1" and "map^2"; the caret keeps them apart from source
                             // names.
-                            string cn = usage.Name + "^" + (usagesForVar.Count + 1).ToString();
+                            string copyName = usage.Name + "^" + (usagesForVar.Count + 1).ToString();
                             
                             // The definition is cloned so that typing it at this usage type does
                             // not change the shared original.
-                            var clonedAssignmentTerm = TermGenerator.Clone(TermSource.Generator(info2.Assignment.Value).Term, info2.Assignment.Value, false);
-                            var assigmentParent = new ParentGlobalType.Child(parent);
-                            assigmentParent.DefineInParent(
+                            var clonedAssignmentTerm = TermGenerator.Clone(TermSource.Generator(assignmentInfo.Assignment.Value).Term, assignmentInfo.Assignment.Value, false);
+                            var assignmentParent = new ParentGlobalType.Child(parent);
+                            assignmentParent.DefineInParent(
                                 usageType,
                                 clonedAssignmentTerm,
-                                info2.GivenType,
+                                assignmentInfo.GivenType,
                                 env,
                                 GetTypes(env),
                                 extraInfo,
-                                info2.EquivalenceType.Select(eq => new CastInfo(eq, null)));
+                                assignmentInfo.EquivalenceType.Select(eq => new CastInfo(eq, null)));
                             
-                            mutable = new MutableAssignment(cn, info2.Assignment.GivenType, info2.EquivalenceType);
+                            mutable = new MutableAssignment(copyName, assignmentInfo.Assignment.GivenType, assignmentInfo.EquivalenceType);
                             
                             // The copy is registered before its body is prepared, so a recursive
                             // reference to the same name and type finds this entry and stops
