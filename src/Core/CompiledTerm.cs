@@ -103,7 +103,7 @@ namespace TreeLanguage.Core
 
 		protected override string GetCode()
 		{
-			return LambdaTerm.GetArrayCode((IArrayTerm)this);
+			return LambdaTerm.GetArrayCode(this);
 		}
 
 		protected override LambdaTermType GetTermKind() { return LambdaTermType.Array; }

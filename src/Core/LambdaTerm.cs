@@ -715,8 +715,7 @@ namespace TreeLanguage.Core
                     // bindings made by "->" hide their names from later items. The flag is only
                     // passed on.
                     var doBlockTerm = dob.Desugar();
-                    var newResult = doBlockTerm.FreeVariables(placeholders, desugarDoBlock, excludeGetType);
-                    result = newResult;
+                    result = doBlockTerm.FreeVariables(placeholders, desugarDoBlock, excludeGetType);
                 },
                 // onTypeof
                 typ =>

@@ -70,20 +70,19 @@ namespace TreeLanguage.Core
             if (obj == null) {
                 return 0;
             }
-            var mt = obj;
-            switch (mt.TypeKind) {
+            switch (obj.TypeKind) {
                 case TypeKind.Variable:
                     return 1;
                 case TypeKind.Named:
-                    return ((NamedType)mt).Name.GetHashCode();
+                    return ((NamedType)obj).Name.GetHashCode();
                 case TypeKind.Composite:
                     int hash = 17;
-                    foreach (var member in ((CompositeType)mt).Members) {
+                    foreach (var member in ((CompositeType)obj).Members) {
                         hash = hash * 31 + GetHashCode(member);
                     }
                     return hash;
                 default:
-                    throw new NotSupportedException($"Type kind not supported: '{mt.TypeKind}'");
+                    throw new NotSupportedException($"Type kind not supported: '{obj.TypeKind}'");
             }
         }
 

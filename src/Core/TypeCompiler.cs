@@ -101,9 +101,7 @@ namespace TreeLanguage.Core
                     return GetAttributes(generator, termNode);
                 }).Else(AttributeSet.Empty);
 
-            var result = OpenType.Closed(type, attributes);
-
-            return result;
+            return OpenType.Closed(type, attributes);
         }
 
         static ClosedType CompileNew(
@@ -126,9 +124,7 @@ namespace TreeLanguage.Core
                     return GetAttributes(generator, termNode);
                 }).Else(AttributeSet.Empty);
 
-            var result = OpenType.Closed(type, attributes);
-
-            return result;
+            return OpenType.Closed(type, attributes);
         }
 
         /// <summary>

@@ -238,11 +238,9 @@ namespace TreeLanguage.Core
                             // instead of recursing forever.
                             usagesForVar.Add(usageType, mutable);
                             
-                            var value = PrepareTerm(env, extraInfo, parent, clonedAssignmentTerm, newAssignments, builtIns, noClassDefault);
-                            
                             // Value stays unset until the recursive preparation returns; nothing
                             // reads it before the linking step in PrepareToRun.
-                            mutable.Value = value;
+                            mutable.Value = PrepareTerm(env, extraInfo, parent, clonedAssignmentTerm, newAssignments, builtIns, noClassDefault);
                         }
 
                         termReplacements.Add(usage, TermGenerator.CreateVariable(termGen, mutable.Name));

@@ -38,12 +38,10 @@ namespace TreeLanguage.Core
         {
             return constraints.Read((head, tail) =>
             {
-                var composite = MakeComposite(
+                return MakeComposite(
                     Countable.Unit(GenerateType(name, tail, makeNamed))
                     .Concat(Enumerable.Range(0, head).Select(i => new TypeVariable()))
                     .ToCountable());
-
-                return (MetaType)composite;
             }, () => makeNamed(name));
         }
 
