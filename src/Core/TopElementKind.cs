@@ -20,7 +20,7 @@ namespace TreeLanguage.Core
         /// <summary>
         /// Assignment is 273 = 256 + 16 + 1, so it tests as both Named and Coded.
         /// </summary>
-        Assignment = Named | (1 << 4) | (1 << 0),
+        Assignment = Named | Coded | (1 << 0),
 
         /// <summary>
         /// Class 18, Type 19 and Implement 20 each carry the Coded bit and not the Named bit. The

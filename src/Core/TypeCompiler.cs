@@ -162,7 +162,7 @@ namespace TreeLanguage.Core
                         {
                             // A composite needs a head and at least one parameter. A single
                             // element does not form a version.
-                            if (specificNodes.Count < 2)
+                            if (specificNodes.Count < MIN_COMPOSITE_COUNT)
                                 return Maybe.Nothing<ConstrainedTypeVersion>();
 
                             // The head is resolved first, so the constraints of inner levels are
