@@ -1,323 +1,182 @@
 using System;
+using Utilities;
+using TreeLanguage.Core.LambdaEnvironment;
+using System.Collections.Immutable;
 using System.Collections.Generic;
 using System.Linq;
-using TreeLanguage.Core.LambdaEnvironment;
-using Utilities;
 
 namespace TreeLanguage.Core.TypeChecking
 {
-    /// <summary>
-    /// A group of composite origins.
-    /// </summary>
-    public class CompositeTypeGroup
-    {
-        /// <summary>
-        /// The list of composite origins.
-        /// </summary>
-        public readonly ICountable<ICompositeOriginElement> Elements;
+	/// <summary>
+	/// Members[0] names the kind (FUNC, PARAMETERS, STRUCT, a sequence or tree type) and the rest
+	/// are its arguments; unification and printing rely on this layout.
+	/// </summary>
+	public class CompositeType : ConstrainedType
+	{
+		public override TypeKind TypeKind => TypeKind.Composite;
 
-        /// <summary>
-        /// Creates a group with the specified origins.
-        /// </summary>
-        public CompositeTypeGroup(IEnumerable<ICompositeOriginElement> elements)
-        {
-            // Materialised once, so later calls always see the same origins, in the same order,
-            // even if the source sequence changes.
-            Elements = elements.ToCountable();
-        }
+		readonly ICountable<MetaType> _Members;
+		public ICompositeOriginElement OriginElement => _OriginElement;
+		public ICountable<MetaType> Members => _Members;
 
-        /// <summary>
-        /// Sorts this list such that all the items where isFirst is true are first.
-        /// 
-        /// Useful for turning an explicit origin at the top of the list.
-        /// </summary>
-        public ICountable<T> BooleanSort<T>(IEnumerable<T> list, Func<T, bool> isFirst)
-        {
-            //Split the list.
-            var firstList = new List<T>();
-            // Relative order inside each half is preserved, so this is a stable partition. For
-            // example, with e1 explicit and e0 not, [e0, e1, e2] becomes [e1, e0, e2].
-            var secondList = new List<T>();
-            foreach (var item in list)
-            {
-                if (isFirst(item)) firstList.Add(item);
-                else secondList.Add(item);
-            }
+		readonly ICompositeOriginElement _OriginElement;
 
-            //Return both lists combined.
-            return firstList.AsCountable().LazyConcat(secondList.AsCountable());
-        }
+		public CompositeType(ICountable<MetaType> members, ICompositeOriginElement origin, IImmutableSet<string> constraints)
+			: base(constraints)
+		{
+			_Members = members;
+			_OriginElement = origin;
+		}
 
-        /// <summary>
-        /// Gets the maximal list of attribute groups that can be accessed shared between these origins.
-        ///
-        /// Just means take the first n attribute groups in each attribute list and combine them.
-        /// Lists shorter than n can't be accessed.
-        ///
-        /// The optional prioritizeExplicit option makes the names prefer to use the names of explicit origins.
-        /// </summary>
-        public IMaybe<IEnumerable<GroupedAttributeSet>> GetAttributeGroups(bool prioritizeExplicit)
-        {
-            //Optionally sort the list to prioritize explicit origins.
-            var origins = prioritizeExplicit ? BooleanSort(Elements, e => e is ExplicitOrigin) : Elements;
+		public CompositeType(ICountable<MetaType> members, ICompositeOriginElement origin)
+			: this(members, origin, ImmutableHashSet.Create<string>())
+		{
+		}
 
-            // With no origins there is nothing to name, and GetRawNames falls back to the
-            // generated names.
-            if (origins.Count > 0)
-            {
-                // The first origin's attribute count sets how many groups there are. ZipAndCache
-                // is expected to stop at the shorter list, so a shorter origin list reduces what
-                // can be accessed.
-                var attributeCount = origins[0].Attributes.Count;
+		/// <summary>
+		/// Clones every member through one shared cache, so a type variable that occurs twice maps
+		/// to the same fresh variable in both places.
+		/// </summary>
+		public MetaType CloneComposite(Substitutions substitutions, CloneCache cache)
+		{
+			return new CompositeType(Members.SelectEager(type => type.Clone(substitutions, cache)), OriginElement, this.Constraints);
+		}
 
-                // One empty list is started per attribute position. Consing adds each origin in
-                // turn, so the last origin in the aggregation ends up at the head of each list.
-                var initial = Countable.Range(0, attributeCount).SelectLazy(i => LinkedList.Empty<AttributeSet>());
+		public MetaType IndependizeComposite(Substitutions substitutions)
+		{
+			return new CompositeType(Members.SelectEager(type => type.Independize(substitutions)), OriginElement, this.Constraints);
+		}
 
-                return Maybe.Just(
-                    origins.Aggregate(initial,
-                        (countable, element) => countable.ZipAndCache(element.Attributes, (linkedList, attrSet) => LinkedList.Cons(attrSet, linkedList))).SelectLazy(AttributeSet.GroupAttributes));
-            }
+		/// <summary>
+		/// Compares members after resolving through substitutions and recurses into nested
+		/// composites; unification uses this for the occurs check against circular types.
+		/// </summary>
+		public bool Contains(Substitutions substitutions, MetaType type)
+		{
+			return Members.Any(subType =>
+					subType.Val(substitutions).Equals(type.Val(substitutions))
+					|| (subType.Val(substitutions) is CompositeType && ((CompositeType)subType.Val(substitutions)).Contains(substitutions, type.Val(substitutions))));
+		}
 
-            return Maybe.Nothing<IEnumerable<GroupedAttributeSet>>();
-        }
+		public override IMaybe<FunctionType> WhenFunction(Substitutions substitutions)
+		{
+			return FunctionType.FromComposite(substitutions, this);
+		}
 
-        /// <summary>
-        /// Gets the raw names of each parameter, giving a default lambda parameter name if there's no available name.
-        /// </summary>
-        public ICountable<string> GetRawNames(int paramCount)
-        {
-            // Names come from the attribute groups when any origins exist. Only with no origins
-            // are they generated as param1 to paramN, for example paramCount 2 gives "param1" and
-            // "param2".
-            return GetAttributeGroups(true).Select(groups => groups.Select(group => group.GetFirstName()).ToCountable())
-                .Else(
-                    () =>
-                        Countable.Range(0, paramCount).SelectLazy(i => string.Format("{0}{1}", "param", i+1)));
-        }
+		/// <summary>
+		/// Result is [PARAMETERS, m1, m2, ...]; with no members it holds only the PARAMETERS head.
+		/// </summary>
+		public static CompositeType Parameters(IEnumerable<MetaType> members, ICompositeOriginElement element)
+		{
+			var list = new List<MetaType> { StaticEnvironment.BuiltInType(BuiltInTypes.PARAMETERS) };
+			list.AddRange(members);
 
-        /// <summary>
-        /// Gets the names to use for each parameter given a naming convention.
-        /// 
-        /// The optional prioritizeExplicit option makes the names prefer to use the names of explicit origins
-        /// and the optional namesInScope makes sure the names don't conflict with existing names.
-        /// </summary>
-        public ICountable<string> GetDistinctNames(int paramCount, NameFixing nameFixing, IEnumerable<string> namesInScope = null)
-        {
-            return ParameterElement.MakeDistinctNames(GetRawNames(paramCount), nameFixing, namesInScope);
-        }
+			ExtraInfoHelper.AddToExtraInfo(null, element);
 
-        /// <summary>
-        /// Returns true if all origins are editable and tied to the current envPage.
-        /// </summary>
-        public bool IsEditable(EnvironmentManager.Page<ICodedTopElement> envPage)
-        {
-            // envPage is not consulted here; the result depends only on each origin's own CanEdit
-            // flag. An empty group returns true.
-            return Elements.All(e => e is IEditableCompositeOrigin && ((IEditableCompositeOrigin)e).CanEdit);
-        }
+			return new CompositeType(list.AsCountable(), element);
+		}
 
-        /// <summary>
-        /// Retrives a value representing all editable origins if they are all editable, or nothing if they are not.
-        /// 
-        /// Maybe be used multiple times safely.
-        /// </summary>
-        public IMaybe<IntegratedEditableOrigin> WhenEditable(EnvironmentManager.Page<ICodedTopElement> envPage)
-        {
-            // Lazy: the query is evaluated during the loop below, which lets the loop stop at the
-            // first origin that is not editable.
-            var maybeList =
-                Elements.SelectLazy(
-                    element => Maybe.If(element.WhenAs<IEditableCompositeOrigin>(), ed => ed.CanEdit));
+		/// <summary>
+		/// Result is [FUNC, [PARAMETERS, args...], resType], the shape that
+		/// FunctionType.FromComposite expects.
+		/// </summary>
+		public static CompositeType Function(IEnumerable<MetaType> argMembers, MetaType resType, ICompositeOriginElement parametersResponsible)
+		{
+			var list = new List<MetaType>();
+			list.Add(StaticEnvironment.BuiltInType(BuiltInTypes.FUNC));
+			list.Add(Parameters(argMembers, parametersResponsible));
+			list.Add(resType);
 
-            // A set, so the same origin listed twice is edited only once.
-            var editables = new HashSet<IEditableCompositeOrigin>();
-            foreach (var maybe in maybeList)
-            {
-                //If we have a value add it to the set.
-                if (maybe.HasValue) editables.Add(maybe.Value);
+			var origin = ExplicitOrigin.Function("Function");
 
-                //If we don't have the value then we can't edit this so abort.
-                else
-                    return Maybe.Nothing<IntegratedEditableOrigin>();
-            }
+			ExtraInfoHelper.AddToExtraInfo(null, origin);
 
-            //We didn't abort, so return these.
-            return Maybe.Just(new IntegratedEditableOrigin(envPage, editables));
-        }
+			return new CompositeType(list.AsCountable(), origin);
+		}
 
-        /// <summary>
-        /// Retrieves an editable object assuming that all origins are editable, and throws an exception if they are not.
-        /// 
-        /// Can safely be used more than once.
-        /// </summary>
-        public IntegratedEditableOrigin GetEditable(EnvironmentManager.Page<ICodedTopElement> envPage)
-        {
-            // Throws when any origin is built-in or otherwise not editable. No partial editable
-            // set is ever returned.
-            return WhenEditable(envPage).ElseThrow(() => new CompositeOriginException("Cannot edit this item because it is bound to one or more built-in objects."));
-        }
-    }
+		public static CompositeType Function(IEnumerable<FunctionArgument> argMembers, MetaType resType)
+		{
+			var parametersResponsible = ExplicitOrigin.ExplicitParameterized(ParameterizedElement.MakeNames(argMembers.Select(a => Maybe.Just(a.Name))));
 
-    /// <summary>
-    /// An object used to edit all coded origins placed within this space,
-    /// 
-    /// This takes all coded elements with the same CompositeOrigin and
-    /// does batch edits on them.
-    /// </summary>
-    public class IntegratedEditableOrigin
-    {
-        private readonly EnvironmentManager.Page<ICodedTopElement> EnvPage;
+			return Function(argMembers.Select(a => a.Type), resType, parametersResponsible);
+		}
 
-        /// <summary>
-        /// Create an editable group for all origins within this page.
-        /// </summary>
-        public IntegratedEditableOrigin(EnvironmentManager.Page<ICodedTopElement> envPage, IEnumerable<IEditableCompositeOrigin> elements)
-        {
-            EnvPage = envPage;
-            Origins = elements.AsCountable();
-        }
+		public static CompositeType Function(MetaType argMember, MetaType resType, string justification)
+		{
+			var origin = new ExplicitOrigin(justification, 1);
 
-        /// <summary>
-        /// The origins.
-        /// </summary>
-        public readonly ICountable<IEditableCompositeOrigin> Origins;
+			return Function(new MetaType[] { argMember }, resType, origin);
+		}
 
-        /// <summary>
-        /// The default parameter name to use for new parameters.
-        /// </summary>
-        public const string DefaultParameterName = "parameter";
+		/// <summary>
+		/// A struct is [STRUCT, [PARAMETERS, members...]] with no result member, so it never
+		/// matches the three-member function shape.
+		/// </summary>
+		public static CompositeType Struct(IEnumerable<MetaType> argMembers, ICompositeOriginElement paramsOrigin)
+		{
+			var list = new List<MetaType>();
+			list.Add(StaticEnvironment.BuiltInType(BuiltInTypes.STRUCT));
+			list.Add(Parameters(argMembers, paramsOrigin));
 
-        /// <summary>
-        /// Gets a mapping of origins ordered by assignment.
-        /// 
-        /// Used before batch editing to make it simpler to apply the same
-        /// changes globally on each assignment, rather than handle them
-        /// one by one.
-        /// </summary>
-        private List<KeyValuePair<ICodedTopElement, List<IEditableCompositeOrigin>>> GetOriginsPerAssignment()
-        {
-            //Convert our list of origins to a set we can remove from.
-            var originsSet = new HashSet<IEditableCompositeOrigin>(Origins);
+			var origin = ExplicitOrigin.Struct("Struct");
 
-            // Every top element in the page is searched. Removing an origin from the set both
-            // filters the matches and records that it was found, so an origin reachable from two
-            // tops is claimed only by the first one visited.
-            var originsPerTop =
-            EnvPage.Select(
-                        codedTop =>
-                            new KeyValuePair<ICodedTopElement, List<IEditableCompositeOrigin>>(
-                                codedTop,
-                                    codedTop.Descendants()
-                                        .Select(
-                                        coded =>
-                                            Maybe.If(coded.WhenAs<IEditableCompositeOrigin>(), originsSet.Remove))
-                                        .Purge()
-                                        .ToList())
-                    )
-                    //Purge assignments with no changes.
-                    .Where(kvp => kvp.Value.Count > 0)
-                    .ToList();
+			ExtraInfoHelper.AddToExtraInfo(null, origin);
 
-            // Anything left over was not found in any top element on this page, so it cannot be
-            // rewritten there and the whole edit is refused before any change is made.
-            if (originsSet.Count > 0)
-            {
-                throw new Exception("Built-in code cannot be edited.");
-            }
+			return new CompositeType(list.AsCountable(), origin);
+		}
 
-            return originsPerTop;
-        }
+		/// <summary>
+		/// Two members, [typeName, itemType]; for example a sequence of T is [SEQUENCE, T].
+		/// </summary>
+		public static CompositeType SingleItem(BuiltInTypes typeName, MetaType itemType, ICompositeOriginElement origin)
+		{
+			ExtraInfoHelper.AddToExtraInfo(null, origin);
 
-        /// <summary>
-        /// Applies the given edit to every origin, replacing each origin
-        /// with the edited element in one transaction.
-        /// </summary>
-        void EditOrigins(Func<IEditableCompositeOrigin, ICodedElement> editOrigin)
-        {
-            //Get our origins sorted.
-            var originsPerAssignment = GetOriginsPerAssignment();
+			return new CompositeType(Countable.Units<MetaType>(StaticEnvironment.BuiltInType(typeName), itemType), origin);
+		}
 
-            //Batch edit each assignment.
-            if (originsPerAssignment.Count > 0)
-                EnvPage.PerformTransaction(
-                    () =>
-                    {
-                        //Get each assignment and all the elements tied to these origins.
-                        foreach (var kvp in originsPerAssignment)
-                        {
-                            // All the tops are replaced inside one transaction, so the linked
-                            // definitions change together.
-                            var codedTop = kvp.Key;
-                            var origins = kvp.Value;
+		public static CompositeType Sequence(MetaType itemType, ICompositeOriginElement origin)
+		{
+			return SingleItem(BuiltInTypes.SEQUENCE, itemType, origin);
+		}
 
-                            //Create mappings
-                            var replacement =
-                                origins.ToDictionary(origin => (ICodedElement)origin, origin => editOrigin(origin));
+		public static CompositeType Array(MetaType itemType, ICompositeOriginElement origin)
+		{
+			return SingleItem(BuiltInTypes.LIST, itemType, origin);
+		}
 
-                            //Edit each origin in turn.
-                            EnvPage.Replace(codedTop, (ICodedTopElement)EnvPage.Generator.DeepReplaceChildren(codedTop, replacement));
-                        }
-                    });
-        }
+		public static CompositeType Tree(MetaType itemType, ICompositeOriginElement origin)
+		{
+			return SingleItem(BuiltInTypes.VALUETREE, itemType, origin);
+		}
 
-        /// <summary>
-        /// Removes the parameter at the given index.
-        /// </summary>
-        public void RemoveAt(int index)
-        {
-            // The same index is applied to every origin, so all the linked definitions stay
-            // aligned parameter for parameter.
-            EditOrigins(origin => origin.RemoveAt(index));
-        }
+		public static CompositeType Stree(MetaType itemType, ICompositeOriginElement origin)
+		{
+			return SingleItem(BuiltInTypes.TREE, itemType, origin);
+		}
 
-        /// <summary>
-        /// Inserts a new parameter at the given index.
-        /// </summary>
-        public void Insert(int index)
-        {
-            EditOrigins(origin => origin.Insert(index));
-        }
+		/// <summary>
+		/// Tries the struct shape first, then the function shape, and falls back to the members
+		/// joined by spaces in parentheses; for example a function of (A, B) returning C renders as
+		/// "(" + parameters + " -&gt; C)".
+		/// </summary>
+		protected override string GetString(Substitutions substitutions, Dictionary<TypeVariable, string> varNames, bool includeAttributes, bool includeMemberNames, HashSet<string> constraints)
+		{
+			return
 
-        /// <summary>
-        /// Moves a parameter at oldIndex to newIndex.
-        /// </summary>
-        public void Move(int oldIndex, int newIndex)
-        {
-            EditOrigins(origin => origin.Move(oldIndex, newIndex));
-        }
-
-        /// <summary>
-        /// Moves a single parameter index at index forward if forward is true and backward if it's not.
-        /// </summary>
-        public void MoveStep(int index, bool forward)
-        {
-            // No bounds check is made here, so an index of 0 moving backward gives -1, and the
-            // origin's Move must deal with it.
-            Move(index, forward ? index + 1 : index - 1);
-        }
-    }
-
-    public static class EditableCompositeOrigin
-    {
-        /// <summary>
-        /// Gets the integrated editable origin for this element.
-        ///
-        /// Can safely be called multiple times.
-        /// </summary>
-        public static IntegratedEditableOrigin GetIntegratedEditable(this EnvironmentManager.Page<ICodedTopElement> envPage, ICompositeOriginElement element)
-        {
-            // Throws CompositeOriginException when any origin in the element's group is not
-            // editable. Use CanEdit to test first.
-            return envPage.EnvManager.Environment.ExtraInfo.GetTypeGroup(element).GetEditable(envPage);
-        }
-
-        /// <summary>
-        /// Returns true if this origin can be edited.
-        /// </summary>
-        public static bool CanEdit(this EnvironmentManager.Page<ICodedTopElement> envPage, ICompositeOriginElement element)
-        {
-            return envPage.EnvManager.Environment.ExtraInfo.GetTypeGroup(element).IsEditable(envPage);
-        }
-    }
+				StructType.FromComposite(substitutions, this).Select(strType =>
+				{
+					var parameters = strType.Parameters.AsString(substitutions, varNames, includeAttributes, includeMemberNames, constraints);
+					return "{ " + parameters + " }";
+				}).Or(() =>
+				this.WhenFunction(substitutions).Select(funcType =>
+				{
+					var parameters = funcType.Parameters.AsString(substitutions, varNames, includeAttributes, includeMemberNames, constraints);
+					var result = funcType.ResultType.Val(substitutions).AsString(substitutions, varNames, includeAttributes, includeMemberNames, constraints);
+					return "(" + parameters + " -> " + result + ")";
+				}))
+				.Else(()
+					=> string.Format("({0})", string.Join(" ", this.Members.SelectLazy(type => type.Val(substitutions).AsString(substitutions, varNames, includeAttributes, includeMemberNames, constraints)))));
+		}
+	}
 }
