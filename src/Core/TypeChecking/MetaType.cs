@@ -220,10 +220,7 @@ namespace TreeLanguage.Core.TypeChecking
 						// other in the connection map.
 						if (extraInfo != null)
 						{
-							var left_ = leftComposite;
-							var right_ = rightComposite;
-
-							if (left_ != null && right_ != null)
+							if (leftComposite != null && rightComposite != null)
 								JoinTypedGroups(leftComposite.OriginElement, rightComposite.OriginElement, extraInfo);
 						}
 

@@ -287,7 +287,7 @@ namespace TreeLanguage.Core.TypeChecking
 
         public static IApplicationTerm App(this ILambdaTermGenerator generator, ILambdaTerm function, params ILambdaTerm[] args)
         {
-            return generator.CreateApplication(function, ((IReadOnlyList<ILambdaTerm>)args).AsCountable());
+            return generator.CreateApplication(function, args.AsCountable());
         }
 
         public static IApplicationTerm App(this ILambdaTermGenerator generator, string function, IEnumerable<ILambdaTerm> args)

@@ -82,7 +82,7 @@ namespace TreeLanguage.Core.TypeChecking
               // composite is treated as something other than a parameter. The struct origin is
               // added to the extra info so it can be looked up later.
               var final = abs.ApplyToStruct
-                ? (CompositeType)CompositeType.Function(
+                ? CompositeType.Function(
                   new CompositeType(
                     Countable.Units(StaticEnvironment.BuiltInType(BuiltInTypes.STRUCT), result.Members[1].Val(tcr.Substitutions)),
                     ExplicitOrigin.Struct("ApplyToStruct1").AlsoDo(structOrigin => ExtraInfoHelper.AddToExtraInfo(ExtraInfo, structOrigin))),
