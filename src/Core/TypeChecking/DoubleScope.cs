@@ -45,8 +45,8 @@ namespace TreeLanguage.Core.TypeChecking
         /// Globals come first, and Distinct drops a name that is both global and local so it is
         /// listed once.
         /// </summary>
-        public static IEnumerable<String> LocalKeys<L, G>(this IDoubleScope<L, G> scope) { return scope.Globals.Keys.Concat(scope.Locals.Keys).Distinct(); }
-        public static IEnumerable<String> GlobalKeys<L, G>(this IDoubleScope<L, G> scope) { return scope.Globals.Keys; }
+        public static IEnumerable<String> AllKeys<TGlobal, TLocal>(this IDoubleScope<TGlobal, TLocal> scope) { return scope.Globals.Keys.Concat(scope.Locals.Keys).Distinct(); }
+        public static IEnumerable<String> GlobalKeys<TGlobal, TLocal>(this IDoubleScope<TGlobal, TLocal> scope) { return scope.Globals.Keys; }
 
         /// <summary>
         /// Global lookups throw TypeCheckingException "Undeclared variable" when the key is absent;

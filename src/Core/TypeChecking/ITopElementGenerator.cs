@@ -15,7 +15,7 @@ namespace TreeLanguage.Core.TypeChecking
             IImmutableSet<string> constraints,
             IMaybe<TypeVersion> @default,
             ICountable<INamedPair<string>> members);
-        ITypeElement CreateType(string typeName, string equivalenteType, ICountable<IAssignmentElement> assignments);
+        ITypeElement CreateType(string typeName, string equivalenceType, ICountable<IAssignmentElement> assignments);
         IImplementElement CreateImplement(string className, ConstrainedTypeVersion typeVersion, ICountable<IAssignmentElement> assignments);
     }
 }

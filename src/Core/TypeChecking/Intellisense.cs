@@ -38,12 +38,12 @@ namespace TreeLanguage.Core.TypeChecking
         }
 
         /// <summary>
-        /// Default candidate source: only the local keys of the scope, each turned into a variable
-        /// term.
+        /// Default candidate source: every key in the scope, globals and locals, each turned into a
+        /// variable term.
         /// </summary>
         public static IEnumerable<IVariableTerm> DefaultKeyGetter(ILambdaTermGenerator generator, IDoubleScope<IGlobalType, MetaType> typeScope)
         {
-            return typeScope.LocalKeys().Select(key => TermGenerator.CreateVariable(generator, key));
+            return typeScope.AllKeys().Select(key => TermGenerator.CreateVariable(generator, key));
         }
 
         /// <summary>
@@ -135,12 +135,12 @@ namespace TreeLanguage.Core.TypeChecking
             if (candidateTypes.HasFlagUnsafe(CandidateType.Abstraction))
             {
                 // An unresolved type gets a one-parameter abstraction; a function type gets one
-                // parameter per argument, named away from the local keys in scope.
+                // parameter per argument, named away from the names in scope.
                 if (placeholderType is TypeVariable)
                     results.Add(generator.CreateAbstraction(false, TermGenerator.CreateParameter(generator).Unit(), TermGenerator.CreateBlankDoBlockTerm(generator)));
                 else if (placeholderType is CompositeType)
                     placeholderType.WhenFunction(Substitutions.Empty)
-                        .Do(ft => results.Add(ft.CreateAbstraction(generator, typeEnvironment.ExtraInfo, TermGenerator.CreateBlankDoBlockTerm(generator), placeholderInfo.Context.LocalKeys())));
+                        .Do(ft => results.Add(ft.CreateAbstraction(generator, typeEnvironment.ExtraInfo, TermGenerator.CreateBlankDoBlockTerm(generator), placeholderInfo.Context.AllKeys())));
             }
 
             // Reader

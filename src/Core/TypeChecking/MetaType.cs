@@ -70,7 +70,7 @@ namespace TreeLanguage.Core.TypeChecking
 		/// it is bound later. Implementation requirements are checked recursively on each
 		/// constituent type.
 		/// </summary>
-		static bool _CanResolveConstaint(Substitutions substitutions, ITypeEnvironment typeEnvironment, string constraint, MetaType typeValue)
+		static bool _CanResolveConstraint(Substitutions substitutions, ITypeEnvironment typeEnvironment, string constraint, MetaType typeValue)
 		{
 			switch (typeValue.TypeKind)
 			{
@@ -85,16 +85,16 @@ namespace TreeLanguage.Core.TypeChecking
 							if (!typeEnvironment.Implementations.GetImplementations(typeVersion).TryGetValue(constraint, out implementation))
 								return Maybe.Nothing();
 
-							return Maybe.WhenTrue(implementation.ConstrainedType.ConstraintPerType(substitutions, typeValue).All(tuple => CanResolveConstaint(substitutions, typeEnvironment, tuple.Item1, tuple.Item2)));
+							return Maybe.WhenTrue(implementation.ConstrainedType.ConstraintPerType(substitutions, typeValue).All(tuple => CanResolveConstraint(substitutions, typeEnvironment, tuple.Item1, tuple.Item2)));
 						}).HasValue;
 				default:
 					return false;
 			}
 		}
 
-		public static bool CanResolveConstaint(Substitutions substitutions, ITypeEnvironment typeEnvironment, string constraint, MetaType type)
+		public static bool CanResolveConstraint(Substitutions substitutions, ITypeEnvironment typeEnvironment, string constraint, MetaType type)
 		{
-			return _CanResolveConstaint(substitutions, typeEnvironment, constraint, type.Val(substitutions));
+			return _CanResolveConstraint(substitutions, typeEnvironment, constraint, type.Val(substitutions));
 		}
 
 		/// <summary>
@@ -169,9 +169,9 @@ namespace TreeLanguage.Core.TypeChecking
 
 			if (left.TypeKind > right.TypeKind)
 			{
-				var _ = left;
+				var swap = left;
 				left = right;
-				right = _;
+				right = swap;
 			}
 
 			switch (left.TypeKind)

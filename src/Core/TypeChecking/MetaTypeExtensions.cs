@@ -18,7 +18,7 @@ namespace TreeLanguage.Core.TypeChecking
       {
          return type.Val(substitutions).WhenAs<CompositeType>()
             .And(composite => (composite.Members.Count == 2 && // Monad contraint is just types tacked on.
-               MetaType.CanResolveConstaint(substitutions, typeEnvironment, "Monad", composite.Members[0])).WhenTrue()
+               MetaType.CanResolveConstraint(substitutions, typeEnvironment, "Monad", composite.Members[0])).WhenTrue()
                .Select(composite));
       }
 

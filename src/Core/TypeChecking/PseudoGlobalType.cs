@@ -123,9 +123,9 @@ namespace TreeLanguage.Core.TypeChecking
 				type = MetaType.Clone(Substitutions, ContainedType.Val(Substitutions), cache);
 				foreach (var constraint in PendingConstraints)
 				{
-					var decloned = Tuple.Create(constraint.Item1,
+					var clonedConstraint = Tuple.Create(constraint.Item1,
 						MetaType.Clone(Substitutions, constraint.Item2.Val(Substitutions), cache));
-					target.PendingConstraints.Add(decloned);
+					target.PendingConstraints.Add(clonedConstraint);
 				}
 			}
 			else type = TypeVariable;

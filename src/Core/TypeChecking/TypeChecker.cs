@@ -251,8 +251,8 @@ namespace TreeLanguage.Core.TypeChecking
           }
           if (locals.Any(item => item.Variables.Contains(typeVar)))
           {
-            var correct = locals.First(item => item.Variables.Contains(typeVar)).Name;
-            return ErrorMonad.Error(new TypeCheckingException($"Type variable '{typeVarName.Value}' must be polymorphic but is bound to the type of variable '{correct}' in the local context."));
+            var localName = locals.First(item => item.Variables.Contains(typeVar)).Name;
+            return ErrorMonad.Error(new TypeCheckingException($"Type variable '{typeVarName.Value}' must be polymorphic but is bound to the type of variable '{localName}' in the local context."));
           }
         }
         return ErrorMonad.VoidValue();
