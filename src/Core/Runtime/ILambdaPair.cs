@@ -6,11 +6,11 @@ namespace TreeLanguage.Core.Runtime
     /// <summary>
     /// Both components are lazy actions and are run only when read.
     /// </summary>
-    public interface ILambdaPair<out TFirst, out TSecont> : ILambdaValue
+    public interface ILambdaPair<out TFirst, out TSecond> : ILambdaValue
         where TFirst : ILambdaValue
-        where TSecont : ILambdaValue
+        where TSecond : ILambdaValue
     {
         IStackAction<TFirst> First { get; }
-        IStackAction<TSecont> Second { get; }
+        IStackAction<TSecond> Second { get; }
     }
 }

@@ -113,23 +113,23 @@ namespace TreeLanguage.Core.Runtime
 		}
 	}
 
-	public class PairValue<TFist, TSecond> : ILambdaPair<TFist, TSecond>
-		where TFist : ILambdaValue
+	public class PairValue<TFirst, TSecond> : ILambdaPair<TFirst, TSecond>
+		where TFirst : ILambdaValue
 		where TSecond : ILambdaValue
 	{
-		private readonly IStackAction<TFist> _First;
+		private readonly IStackAction<TFirst> _First;
 		private readonly IStackAction<TSecond> _Second;
 
-		public IStackAction<TFist> First => this._First;
+		public IStackAction<TFirst> First => this._First;
 		public IStackAction<TSecond> Second => this._Second;
 
-		public PairValue(IStackAction<TFist> first, IStackAction<TSecond> second)
+		public PairValue(IStackAction<TFirst> first, IStackAction<TSecond> second)
 		{
 			this._First = first;
 			this._Second = second;
 		}
 
-		public PairValue(TFist first, TSecond second)
+		public PairValue(TFirst first, TSecond second)
 			: this(Complete(first), Complete(second))
 		{
 

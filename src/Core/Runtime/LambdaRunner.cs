@@ -123,15 +123,13 @@ namespace TreeLanguage.Core.Runtime
 				.Select(extraInfo =>
 				{
 					var localContext = new HashSet<string>(extraInfo.Context.Locals.Keys);
-					// Despite its name, this is true for names that are absent from the local
-					// context.
-					Func<string, bool> hasLocalName = name => !localContext.Contains(name);
+					Func<string, bool> isNotLocal = name => !localContext.Contains(name);
 
 					var referencedNames = from var in LambdaTerm.FreeVariables(term).Keys
 					                      where !var.IsGlobal
 					                      select var.Name;
 
-					return referencedNames.All(hasLocalName);
+					return referencedNames.All(isNotLocal);
 				})
 				.ElseThrow(() => new Exception("Term must exist in the environment."));
 		}
