@@ -52,7 +52,7 @@ namespace TreeLanguage.Core.Actions
         /// ticks gives 2500 ms.
         /// </summary>
         public override ILiteralValue<double> Run(CancellationToken abortToken) =>
-            new NumberValue(DateTime.Now.Ticks / 10000D);
+            new NumberValue(DateTime.Now.Ticks / (double)TimeSpan.TicksPerMillisecond);
     }
 
     public class WaitAction : ValueActionBase<LambdaVoid>

@@ -59,16 +59,14 @@ namespace TreeLanguage.Core.Cache
             var subToken = Token as JObject;
             if (subToken != null) {
                 var subObjects = subToken[name];
-                var propReader = new ForgivingJsonDataReader(subObjects, prop.Type);
-                return propReader;
+                return new ForgivingJsonDataReader(subObjects, prop.Type);
             } else {
                 // If the property name is value, then the object may have the old format of nullable serialization.
                 if (name == "value")
                 {
                     // The whole token is reused as the wrapped value, so a bare value still reads
                     // where a wrapper object is expected.
-                    var overworkedReader = new ForgivingJsonDataReader(Token, prop.Type);
-                    return overworkedReader;
+                    return new ForgivingJsonDataReader(Token, prop.Type);
                 }
                 else if (Token == null || Token.Type == JTokenType.Null || Token.Type == JTokenType.Undefined)
                 {

@@ -62,10 +62,9 @@ namespace TreeLanguage.Core.Cache
 
         public ILinkedList<IUniversalDataReader> ReadArray()
         {
-            var itemType = ((UniversalListType)Type).ItemType;
             // Each item reader takes its type from its own member rather than from the list's item
             // type.
-            return Member.StartArray().Members.Select(member => new JSONItemReader((JSONMember)member));
+            return Member.StartArray().Members.Select(member => new JSONItemReader(member));
         }
     }
 }

@@ -124,11 +124,11 @@ namespace TreeLanguage.Core.Cache
 										ConvertValue(
 											substitutions,
 											composite.Members[1],
-											reader.ReadProperty("value")),
+											reader.ReadProperty(UniversalTreeType.ValueName)),
 										ConvertList(
 											substitutions,
 											composite,
-											reader.ReadProperty("children").ReadArray()))
+											reader.ReadProperty(UniversalTreeType.ChildrenName).ReadArray()))
 									.As<ILambdaPair<ILambdaValue, IListValue<ILambdaValue>>>())
 								.As<IStackAction<ILambdaValue>>());
 

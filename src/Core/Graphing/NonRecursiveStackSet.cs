@@ -20,8 +20,7 @@ namespace TreeLanguage.Core.Graphing
 
 		public void Pop()
 		{
-			T result = List.Head;
-			Set.Remove(result);
+			Set.Remove(List.Head);
 			List = List.Tail;
 		}
 

@@ -42,7 +42,7 @@ namespace TreeLanguage.Core.Runtime
         {
             // Only the first argument is used; the cast fails if that value is not a StructValue.
             return arguments[0]
-                .Continue(str => ApplyToArguments(((StructValue)(object)str).Values));
+                .Continue(str => ApplyToArguments(((StructValue)str).Values));
         }
 
         private IStackAction<ILambdaValue> GetParameterThunk(int index, IStackAction<ILambdaValue> argument)

@@ -137,9 +137,8 @@ namespace TreeLanguage.Core.Runtime
 
 		public IStackAction<ILiteralValue<string>> Stringify(StringifyOptions options)
 		{
-			// The cast through object lets the typed pair be printed through the untyped pair
-			// helper.
-			return LambdaPair.Stringify((ILambdaPair<ILambdaValue, ILambdaValue>)(object)this, options);
+			// The cast lets the typed pair be printed through the untyped pair helper.
+			return LambdaPair.Stringify((ILambdaPair<ILambdaValue, ILambdaValue>)this, options);
 		}
 	}
 }

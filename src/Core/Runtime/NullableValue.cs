@@ -52,9 +52,9 @@ namespace TreeLanguage.Core.Runtime
 
 		public IStackAction<ILiteralValue<string>> Stringify(StringifyOptions options)
 		{
-			// The cast through object relies on T being a reference type that implements
-			// ILambdaValue, so the generic value can be read as ILambdaValue.
-			return NullableValue.Stringify((ILambdaNullable<ILambdaValue>)(object)this, options);
+			// The cast relies on T being a reference type that implements ILambdaValue, so the
+			// generic value can be read as ILambdaValue.
+			return NullableValue.Stringify((ILambdaNullable<ILambdaValue>)this, options);
 		}
 	}
 
