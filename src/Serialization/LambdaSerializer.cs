@@ -29,7 +29,7 @@ namespace TreeLanguage.Serialization
         {
             // A maybe is read through its union view with Void as the error side, so the empty
             // case carries default(T) and a false flag.
-            return ((IUnion<T, Utilities.Void>)maybe).Leave<T, Utilities.Void, SerializableMaybe<T>>(
+            return maybe.Leave<T, Utilities.Void, SerializableMaybe<T>>(
                 val => new SerializableMaybe<T>(true, val),
                 err => new SerializableMaybe<T>(false, default(T)));
         }
