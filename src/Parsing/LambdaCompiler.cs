@@ -628,9 +628,9 @@ namespace TreeLanguage.Parsing
             // rest are its arguments, so "f a b" becomes an application of f to a and b.
             if(termNodes.Any(node => node.Nodes.Any() && node.Nodes[0].Token.Type== TokenType.OPERATOR))
             {
-                ArithmeticParser parser2 = new ArithmeticParser();
+                ArithmeticParser parser = new ArithmeticParser();
                 TermTokenEnumerable tokens = new TermTokenEnumerable(termNodes);
-                INode withOrder = parser2.Parse(tokens);
+                INode withOrder = parser.Parse(tokens);
                 return CompileArithmeticNodes(generator, withOrder);
             }
             else
