@@ -449,7 +449,7 @@ namespace TreeLanguage.Parsing
         {
           result.EndPos = oldStartPos + matchedSymbolLength;
           result.Text = Input.Substring(result.StartPos, matchedSymbolLength);
-          result.Type = (TokenType)matchedSymbol;
+          result.Type = matchedSymbol;
         }
         else if (result.StartPos < Input.Length)
         {
