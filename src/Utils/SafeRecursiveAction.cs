@@ -6,7 +6,7 @@ namespace TreeLanguage.Utils
     /// A class which allows you to safely define recursion using actions.
     /// The typical definition and call of a recursive action will silently break with non-referentially transparent actions. This class provides an alternative.
     /// </summary>
-    public class SafeRecursiveAction2
+    public class SafeRecursiveAction
     {
         private Action _PendingAction;
         private Boolean _Running;
