@@ -51,7 +51,7 @@ namespace TreeLanguage
         /// Read-eval loop. Each line is either a named definition or an expression; it stops on
         /// "exit" or at the end of input, where ReadLine returns null.
         /// </summary>
-        public void Run1()
+        public void Run()
         {
             while (true)
             {
@@ -124,8 +124,8 @@ namespace TreeLanguage
                         // Now run it
                         var universalType = Core.LambdaEnvironment.ExtraInfo.GetTermInfo(prepared.ExtraInfo, term).IndependentType;
                         var converter = new PlainLambdaToUniversalConverter();
-                        // The writer's layout is built from the converted result type; ' ' and 3
-                        // go to ConsoleDataWriter unexplained.
+                        // The writer's layout is built from the converted result type; each level
+                        // is indented by three spaces.
                         var writer = new ConsoleDataWriter(this, converter.ConvertType(prepared.Type.Substitutions, prepared.ExtraInfo, universalType), ' ', 3);
                         // Runtime errors come back as a value and are printed here; exceptions
                         // from compile or type checking reach the outer catch instead.
@@ -148,7 +148,7 @@ namespace TreeLanguage
             }
         }
 
-        public void Run2()
+        public void WaitForInput()
         {
             Console.Read();
         }

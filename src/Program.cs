@@ -30,7 +30,7 @@ namespace TreeLanguage
             // Create the instance
             var instance = new Instance();
             // Run the read-eval-print loop
-            instance.Run1();
+            instance.Run();
         }
     }
 }

@@ -8,12 +8,12 @@ namespace TreeLanguage.Tests
     public class ReplTests
     {
         /// <summary>
-        /// Types the lines into Instance.Run1, ending with "exit", and returns what it printed.
+        /// Types the lines into Instance.Run, ending with "exit", and returns what it printed.
         /// </summary>
         public static string Run(params string[] lines) => RunInput(string.Join("\n", lines) + "\nexit\n");
 
         /// <summary>
-        /// Gives Instance.Run1 the text as its whole input and returns what it printed.
+        /// Gives Instance.Run the text as its whole input and returns what it printed.
         /// </summary>
         public static string RunInput(string text)
         {
@@ -24,7 +24,7 @@ namespace TreeLanguage.Tests
             {
                 Console.SetIn(new StringReader(text));
                 Console.SetOut(printed);
-                new Instance().Run1();
+                new Instance().Run();
             }
             finally
             {

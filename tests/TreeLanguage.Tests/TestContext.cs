@@ -27,7 +27,7 @@ namespace TreeLanguage.Tests
         public void Log(LogType type, string status, string message) => Logged.Add(type + " " + message);
 
         /// <summary>
-        /// Compiles and prepares the term as Instance.Run1 does, and runs its value into the writer
+        /// Compiles and prepares the term as Instance.Run does, and runs its value into the writer
         /// made for the converted type.
         /// </summary>
         public static T Write<T>(string text, Func<UniversalType, T> createWriter, ITypeEnvironment environment = null) where T : IUniversalDataWriter
