@@ -116,7 +116,7 @@ namespace TreeLanguage.Utils
             {
                 // Index 0 is the top. For example, with three items index 2 is the bottom, which
                 // is the final action during a run.
-                return ((IIndexable<StackItem>)this.Reversed)[index];
+                return this.Reversed[index];
             }
         }
 
@@ -139,7 +139,7 @@ namespace TreeLanguage.Utils
         public ActionStack()
         {
             // The view is built once over the same list and reflects later pushes and pops.
-            this.Reversed = ((IReadOnlyList<StackItem>)this.List).AsCountable().Reverse();
+            this.Reversed = this.List.AsCountable().Reverse();
         }
 
         /// <summary>

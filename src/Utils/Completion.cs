@@ -76,8 +76,7 @@ namespace TreeLanguage.Utils
             String ToString()
         {
             // A null value is shown as "NULL" instead of calling ToString on null.
-            var result = "Completion: " + (this._Value == null ? "NULL" : this._Value.ToString());
-            return result;
+            return "Completion: " + (this._Value == null ? "NULL" : this._Value.ToString());
         }
 
         /// <summary>

@@ -73,8 +73,7 @@ namespace TreeLanguage.Utils.Debug
             builder.AppendLine(String.Join("|", from ml in maxLengths
                                                 select new String('-', ml + 2)));
 
-            var result = builder.ToString();
-            return result;
+            return builder.ToString();
         }
     }
 }
