@@ -15,7 +15,7 @@ namespace TreeLanguage.Utils
         IDisposable
     {
         /// <summary>
-        /// This counter is shared by every closed generic type of this class. Each instantiation of
+        /// Each closed generic type of this class has its own counter, since each instantiation of
         /// T has its own static field, so IDs are unique only within one T.
         /// </summary>
         private static long LatestTaskId;

@@ -14,7 +14,7 @@ namespace TreeLanguage.Utils
     public interface IAsyncStackAction : ISourced
     {
         /// <summary>
-        /// The Boolean result reports whether the action finished on this run.
+        /// The Boolean result asks the runner to pause after this action.
         /// </summary>
         Task<bool> RunAsync(ActionStack stack, CancellationToken abortToken, TaskContext taskContext);
     }
