@@ -32,9 +32,9 @@ namespace TreeLanguage.Test
 
             this.CallbackFunction = callbackFunction;
             // Non-positive waits become 1 ms, so the callback always goes through the timer
-            // thread; period -1 means a single shot.
+            // thread; an infinite period means a single shot.
             milliseconds          = milliseconds > 0 ? milliseconds : 1;
-            Timer                 = new Timer(this.Timer_Tick, null, milliseconds, -1);
+            Timer                 = new Timer(this.Timer_Tick, null, milliseconds, Timeout.Infinite);
         }
 
         /// <summary>

@@ -39,9 +39,9 @@ namespace Test
 
             this.CallbackFunction = callbackFunction;
             // Non-positive waits are raised to 1 ms, so a zero or negative value still fires
-            // through the timer thread rather than running inline; period -1 makes the timer fire
-            // once and never repeat.
-            Timer                 = new Timer(this.Timer_Tick, null, milliseconds > 0 ? milliseconds : 1, -1);
+            // through the timer thread rather than running inline; an infinite period makes the
+            // timer fire once and never repeat.
+            Timer                 = new Timer(this.Timer_Tick, null, milliseconds > 0 ? milliseconds : 1, Timeout.Infinite);
         }
 
         /// <summary>
