@@ -71,7 +71,7 @@ namespace TreeLanguage.Parsing
         => parser.Parse(input, parser.ParseQEQUIVALENCE);
         public static ParseTreeEx ParseType(Parser parser, string input) 
         => parser.Parse(input, parser.ParseTYPE);
-        public static ParseTreeEx ParserTypedef(Parser parser, string input) 
+        public static ParseTreeEx ParseTypedef(Parser parser, string input) 
         => parser.Parse(input, parser.ParseTYPEDEF);
         /// <summary>
         /// The scanner is passed in, not created, and is kept for the parser's whole lifetime.
